@@ -5,10 +5,8 @@ using System.Data.Odbc;
 using System.Data;
 using DBClases;
 using UtilQuery;
-using Buffers;
 using PSIGContracts;
 using DALDataObject;
-using SevenDatos;
 using ConnectionUtils;
 using Utils;
 

@@ -256,7 +256,7 @@ namespace DALDataObjectEspecificos
                     {
                         // On other engines the dates become DateTime parameters. ParseExact throws
                         // FormatException for anything not exactly yyyy-MM-dd.
-                        var par1 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha");
+                        var par1 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha", null);
                         par1.OdbcType = OdbcType.DateTime;
                         par1.Value = DateTime.ParseExact(Fecha.Split(':')[0], "yyyy-MM-dd",
                                                          CultureInfo.InvariantCulture);
@@ -265,7 +265,7 @@ namespace DALDataObjectEspecificos
                         // Both range parameters carry the same name. ODBC binds "?" markers by
                         // position, not by name, so the order of Add calls must match the order in
                         // which ConcatParameterWithAnd writes val1 and val2.
-                        OdbcParameter par2 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha");
+                        OdbcParameter par2 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha", null);
                         par2.OdbcType = OdbcType.DateTime;
                         par2.Value = DateTime.ParseExact(Fecha.Split(':')[1], "yyyy-MM-dd",
                                                          CultureInfo.InvariantCulture);
@@ -322,7 +322,7 @@ namespace DALDataObjectEspecificos
                         }
                         else
                         {
-                            var par1 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha");
+                            var par1 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha", null);
                             par1.OdbcType = OdbcType.DateTime;
                             par1.Value = DateTime.ParseExact(l_Fecha, "yyyy-MM-dd",
                                                              CultureInfo.InvariantCulture);
@@ -367,7 +367,7 @@ namespace DALDataObjectEspecificos
                         // For a single date the raw string is handed to an OdbcType.DateTime
                         // parameter without ParseExact, so the conversion is left to the parameter
                         // or driver.
-                        var par1 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha");
+                        var par1 = new OdbcParameter(pEnlace ? "@fecha_enlace" : "@fecha", null);
                         par1.OdbcType = OdbcType.DateTime;
                         par1.Value = Fecha;
                         l_command.Parameters.Add(par1);

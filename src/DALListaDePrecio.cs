@@ -34,7 +34,7 @@ namespace DALDataObjectEspecificos
         }
 
         public List<Hashtable> ObtenerPrecioListaArticulo(List<string> pArticulos, string pListaPrecio, bool pPrecioAnterior, 
-            ConnectionUtils.ConnectionClass pConnectionClass, PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            ConnectionUtils.ConnectionClass pConnectionClass, PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             List<Hashtable> l_retorno = new List<Hashtable>();
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -105,7 +105,7 @@ namespace DALDataObjectEspecificos
         }
 
         public string ObtenerUnidadListaArticulo(string pArticulo, string pListaPrecio, ConnectionUtils.ConnectionClass pConnectionClass,
-            PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             string l_retorno = "";
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -134,7 +134,7 @@ namespace DALDataObjectEspecificos
         }
 
         public DateTime ObtenerFechaVigenciaListaPrecio(string pArticulo, string pListaPrecio, ConnectionUtils.ConnectionClass pConnectionClass,
-            PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             DateTime l_retorno = new DateTime();
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -163,7 +163,7 @@ namespace DALDataObjectEspecificos
         }
 
 
-        public double ObtenerPrecioArticuloProveedor(string pArticulo, string pProveedor, string pMoneda, ConnectionUtils.ConnectionClass pConnectionClass, PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+        public double ObtenerPrecioArticuloProveedor(string pArticulo, string pProveedor, string pMoneda, ConnectionUtils.ConnectionClass pConnectionClass, PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             double l_retorno = 0;
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -188,7 +188,7 @@ namespace DALDataObjectEspecificos
         }
 
         public DateTime ObtenerFechaVigenciaPrecioArticuloProveedor(string pArticulo, string pProveedor, ConnectionUtils.ConnectionClass pConnectionClass,
-            PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             DateTime l_retorno = new DateTime();
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -213,7 +213,7 @@ namespace DALDataObjectEspecificos
         }
 
         public string ObtenerUnidadArticuloProveedor(string pArticulo, string pProveedor, ConnectionUtils.ConnectionClass pConnectionClass,
-            PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             string l_retorno = "";
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -239,7 +239,7 @@ namespace DALDataObjectEspecificos
         }
 
         public string ObtenerMonedaArticuloListaPrecio(string pArticulo, string pListaPrecio, ConnectionUtils.ConnectionClass pConnectionClass,
-            PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             string l_retorno = "";
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -269,7 +269,7 @@ namespace DALDataObjectEspecificos
         }
 
         public double ObtenerFactorConversionUnidad(string pArticulo, string pUnidad, ConnectionUtils.ConnectionClass pConnectionClass,
-            PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             double l_retorno = 1;
             pPermiso = new Tuple<string, bool>("ARTICULO", true);
@@ -310,7 +310,7 @@ namespace DALDataObjectEspecificos
         {
             string l_query = "SELECT Tipo_cambio1.tipocambio FROM tipo_cambio Tipo_cambio1 WHERE Tipo_cambio1.moneda = ?";
             l_query += " AND Tipo_cambio1.fecha = (SELECT MAX(Tipo_cambio2.fecha) FROM tipo_cambio Tipo_cambio2 WHERE Tipo_cambio2.moneda = ? ";
-            ParamValue param = new ParamValue { Name = "fecha", StrValue = DateTime.Now.ToString("yyyy-MM-dd"), Tipo = typeof(string), Value = DateTime.Now.ToString("yyyy-MM-dd"), Operador = PELTEZOContracts.OperadoresLogicos.IgualOMenor };
+            ParamValue param = new ParamValue { Name = "fecha", StrValue = DateTime.Now.ToString("yyyy-MM-dd"), Tipo = typeof(string), Value = DateTime.Now.ToString("yyyy-MM-dd"), Operador = PSIGContracts.OperadoresLogicos.IgualOMenor };
             UtilQueries m_utilQueries = new UtilQueries();
             string l_aux = m_utilQueries.ConcatParameterWithAnd("Tipo_cambio2", param, null, false) + ")";
             string l_where = m_utilQueries.ConcatStrWithAnd(l_query, l_aux);
@@ -346,7 +346,7 @@ namespace DALDataObjectEspecificos
         {
             string l_query = "SELECT Tipo_cambio1.tipocambio FROM tipo_cambio Tipo_cambio1 WHERE Tipo_cambio1.moneda = ?";
             l_query += " AND Tipo_cambio1.fecha = (SELECT MAX(Tipo_cambio2.fecha) FROM tipo_cambio Tipo_cambio2 WHERE Tipo_cambio2.moneda = ? ";
-            ParamValue param = new ParamValue { Name = "fecha", StrValue = pFecha.ToString("yyyy-MM-dd"), Tipo = typeof(string), Value = pFecha.ToString("yyyy-MM-dd"), Operador = PELTEZOContracts.OperadoresLogicos.IgualOMenor };
+            ParamValue param = new ParamValue { Name = "fecha", StrValue = pFecha.ToString("yyyy-MM-dd"), Tipo = typeof(string), Value = pFecha.ToString("yyyy-MM-dd"), Operador = PSIGContracts.OperadoresLogicos.IgualOMenor };
             UtilQueries m_utilQueries = new UtilQueries();
             string l_aux = m_utilQueries.ConcatParameterWithAnd("Tipo_cambio2", param, null, false) + ")";
             string l_where = m_utilQueries.ConcatStrWithAnd(l_query, l_aux);
@@ -377,7 +377,7 @@ namespace DALDataObjectEspecificos
             string l_tabla = "articulo_precio";
             string l_query = "SELECT * FROM " + l_tabla + " WHERE ";
             ParamValue param1 = new ParamValue { Name = "articulo", StrValue = " ", Tipo = typeof(System.String), 
-                                                 Value = pArticulos, Operador = PELTEZOContracts.OperadoresLogicos.EnLista};
+                                                 Value = pArticulos, Operador = PSIGContracts.OperadoresLogicos.EnLista};
             ParamValue param2 = new ParamValue { Name = "lista", StrValue = pListaPrecio, Tipo = typeof(string), Value = pListaPrecio };
             ParamValue param3 = new ParamValue { Name = "moneda", StrValue = pMoneda, Tipo = typeof(string), Value = pMoneda };
             string l_aux = m_utilQuery.ConcatParameterWithAnd(l_tabla, param1, param2, false);
@@ -400,7 +400,7 @@ namespace DALDataObjectEspecificos
         }
 
         public List<Hashtable> ObtenerPreciosArticulo(string pArticulo, string pLista, string pMoneda, DateTime pFechaDesde, ConnectionUtils.ConnectionClass pConnectionClass,
-            PELTEZOContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
+            PSIGContracts.DatosLlamada pDatosLlamada, out Tuple<string, bool> pPermiso)
         {
             List<Hashtable> l_retorno = new List<Hashtable>();
             pPermiso = new Tuple<string, bool>("ARTICULO", true);

@@ -9,7 +9,7 @@ using System.Reflection;
 using DALDataObject;
 using PSIGDatos;
 using System.Data.Entity;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using UtilQuery;
 using PSIGContracts;
 namespace DALDataObjectEspecificos

@@ -7,7 +7,7 @@ using System.Data.Odbc;
 using Utils;
 using PSIGContracts;
 using System.Linq.Expressions;
-using System.Linq.Dynamic;
+using System.Linq.Dynamic.Core;
 using DALUtils;
 using ConnectionUtils;
 

@@ -1,3 +1,4 @@
+using System.Data.Entity;
 using System.Data.Odbc;
 
 namespace ConnectionUtils
@@ -13,6 +14,8 @@ namespace ConnectionUtils
     public OdbcConnection OdbcConn { get; set; }
 
     public string ConnectionStringSistemaSeven { get; set; }
+
+    public DbContext ContextoSevenSistema { get; set; }
 
     public ConnectionClass() { }
 

@@ -1,0 +1,2 @@
+namespace DALUtils { }
+namespace PSIGDatos { }
