@@ -17,6 +17,8 @@ namespace ConnectionUtils
 
     public DbContext ContextoSevenSistema { get; set; }
 
+    public PSIGDatos.PsigEntities ContextoSevenEmpresa { get; set; }
+
     public ConnectionClass() { }
 
     /// <summary>

@@ -1,6 +1,8 @@
 // Entidad de la tabla mayor (líneas del libro mayor) del contexto que hace de servidor Seven, sobre SQLite.
 using System;
 
+#pragma warning disable CS8981 // nombre en minúsculas: es el de la tabla
+
 namespace PSIGDatos
 {
   public class mayor
