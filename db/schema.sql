@@ -443,7 +443,7 @@ CREATE TABLE IF NOT EXISTS lin_bolepro (
   fecha date,
   tecnico char(15),
   tiempo integer,
-  horasafact char(1),
+  horasafact char(10),
   diferenciador integer,
   tarea char(40),
   estado char(10),
