@@ -786,9 +786,9 @@ namespace DALDataObjectEspecificos
                                     case "TipoHora": nombreCampo = "tipohora"; break;
                                     case "DescripcionHora": nombreCampo = "deschora"; break;
                                     case "InicioJornada": nombreCampo = "hora1desde"; break;
-                                    case "FinJornada": nombreCampo = "hora1hasta"; break;
-                                    case "AlmuerzoInicio": nombreCampo = "hora2desde"; break;
-                                    case "AlmuerzoFin": nombreCampo = "hora2hasta"; break;
+                                    case "FinJornada": nombreCampo = "hora2hasta"; break;
+                                    case "AlmuerzoInicio": nombreCampo = "hora1hasta"; break;
+                                    case "AlmuerzoFin": nombreCampo = "hora2desde"; break;
                                     case "HoraTope": nombreCampo = "horatope"; break;
                                     
                                 }

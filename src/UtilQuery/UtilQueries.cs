@@ -16,19 +16,20 @@ namespace UtilQuery
     public UtilQueries() { }
 
     /// <summary>
-    /// "tabla.n1 op v1 AND tabla.n2 op v2"; pTrim trims the values' text first.
+    /// "tabla.n1 op v1 AND tabla.n2 op v2"; pVacios trims the values' text first and keeps an
+    /// empty ("", not null) value of a comparison as a comparison with ''.
     /// </summary>
-    public string ConcatParameterWithAnd(string pTabla, ParamValue pParam1, ParamValue pParam2 = null, bool pTrim = false)
+    public string ConcatParameterWithAnd(string pTabla, ParamValue pParam1, ParamValue pParam2 = null, bool pVacios = false)
     {
-      return ConcatStrWithAnd(GetCondicion(pTabla, pParam1, pTrim), GetCondicion(pTabla, pParam2, pTrim));
+      return ConcatStrWithAnd(GetCondicion(pTabla, pParam1, pVacios), GetCondicion(pTabla, pParam2, pVacios));
     }
 
     /// <summary>
-    /// "tabla.n1 op v1 OR tabla.n2 op v2"; pTrim trims the values' text first.
+    /// "tabla.n1 op v1 OR tabla.n2 op v2"; pVacios as in ConcatParameterWithAnd.
     /// </summary>
-    public string ConcatParameterWithOr(string pTabla, ParamValue pParam1, ParamValue pParam2 = null, bool pTrim = false)
+    public string ConcatParameterWithOr(string pTabla, ParamValue pParam1, ParamValue pParam2 = null, bool pVacios = false)
     {
-      return ConcatStrWithOR(GetCondicion(pTabla, pParam1, pTrim), GetCondicion(pTabla, pParam2, pTrim));
+      return ConcatStrWithOR(GetCondicion(pTabla, pParam1, pVacios), GetCondicion(pTabla, pParam2, pVacios));
     }
 
     /// <summary>
@@ -117,7 +118,8 @@ namespace UtilQuery
         case OperadoresLogicos.OPERADOR_LIKE:
           return vColumna + " LIKE " + Comillas("%" + pParam.StrValue + "%");
         case OperadoresLogicos.OPERADOR_LIKE_BEGINS:
-          return vColumna + " LIKE " + Comillas("%" + pParam.StrValue);
+          // a fixed-width column keeps its trailing blanks in LIKE
+          return "RTRIM(" + vColumna + ") LIKE " + Comillas("%" + pParam.StrValue);
         case OperadoresLogicos.OPERADOR_LIKE_ENDS:
           return vColumna + " LIKE " + Comillas(pParam.StrValue + "%");
         default:
@@ -125,13 +127,17 @@ namespace UtilQuery
       }
     }
 
-    private string GetCondicion(string pTabla, ParamValue pParam, bool pTrim)
+    private string GetCondicion(string pTabla, ParamValue pParam, bool pVacios)
     {
       if (pParam == null)
       {
         return "";
       }
-      if (pTrim && pParam.StrValue != null && pParam.StrValue.Trim() != "")
+      if (pVacios && pParam.StrValue == "" && pParam.Operador <= OperadoresLogicos.MENOR_O_IGUAL && !string.IsNullOrEmpty(pParam.Name))
+      {
+        return (string.IsNullOrEmpty(pTabla) ? pParam.Name : pTabla + "." + pParam.Name) + " " + GetSigno(pParam.Operador) + " ''";
+      }
+      if (pVacios && pParam.StrValue != null)
       {
         pParam = new ParamValue() { Name = pParam.Name, StrValue = pParam.StrValue.Trim(), Tipo = pParam.Tipo, Value = pParam.Value, Operador = pParam.Operador };
       }
