@@ -626,7 +626,7 @@ namespace DALDataObjectEspecificos
                     throw new Exception("El campo puntero de la tabla: " + lStrTabla + " no es int32 o int64 y no se conoce su tipo");
                 }
                 double lStrSaldo = GetStockMesTipoStock_DesdeHasta(pTipoSaldo,Long,pFechaDesde,pFechaHasta, pOdbcConn);
-                lReturn = lStrSaldo;
+                lReturn += lStrSaldo;
             }
 
             lOdbcDataAdapter.Dispose();

@@ -159,10 +159,16 @@ namespace UtilQuery
 
     private static readonly Type[] gNumericos = { typeof(int), typeof(long), typeof(short), typeof(double), typeof(decimal), typeof(float) };
 
-    // A marker or a number goes as written; anything else is quoted.
+    // A number goes as written and anything else is quoted. A marker is followed by a space: the
+    // PostgreSQL driver puts the value with its cast ('...'::date) in its place, which would run
+    // into a word written right after it (DALStock: "... <= ?ORDER BY").
     private static string GetValor(string pStrValue, Type pTipo)
     {
-      if (pStrValue == "?" || gNumericos.Contains(pTipo))
+      if (pStrValue == "?")
+      {
+        return "? ";
+      }
+      if (gNumericos.Contains(pTipo))
       {
         return pStrValue;
       }
