@@ -19,7 +19,7 @@ namespace DALDataObjectEspecificos.Tests
       return new DateTime(2024, pMes, pDia);
     }
 
-    // Drops the rows of estados pEstados ('A','B') in every stock table, of the punteros from
+    // Drops the rows of estados pEstados ("'A','B'") in every stock table, of the punteros from
     // pPuntero to pPuntero + 99 and of the permission rules of company pEmpresa.
     private static void Limpiar(string pEstados, int pPuntero, string pEmpresa)
     {
@@ -87,11 +87,12 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal(DateTime.MinValue, gStock.PSIGFUltStockFisMes("K3E", "D3", vConexion.OdbcConn));
       }
     }
+
     [Fact]
     public void StockFisicoMes_ExistenciaOSaldoDelMes()
     {
       Limpiar("'K4E'", 3400, "K4");
-      Db.Ejecutar("INSERT INTO stockfisico (estado, articulo, deposito, puntero, existencia, fexistenci) VALUES ('K4E','K4A','D1',3401,5,'2024-03-31'), ('K4E','K4A','D2',3402,7,'2024-05-31')",
+      Db.Ejecutar("INSERT INTO stockfisico (estado, articulo, deposito, puntero, existencia, fexistenci) VALUES ('K4E','K4A','D1',3401,5,'2024-03-31'), ('K4E','K4A','D2',3402,7,'2024-05-31'), ('K4E','K4B','D1',NULL,1,'2024-05-31')",
         "INSERT INTO stkfisresumido (estado, articulo, fexistenci, existencia, puntero) VALUES ('K4E','K4A','2024-05-31',12,3403)",
         gMeses + "(3401,'2024-03-01',5,5,0,0,'2024-03-02'), (3402,'2024-03-01',4,6,2,0,'2024-03-03'), (3402,'2024-03-15',0,100,0,1,'2024-03-15'),"
         + " (3402,'2024-04-01',9,8,3,0,'2024-04-04'), (3402,'2024-05-01',7,1,3,0,'2024-05-05'),"
@@ -104,6 +105,8 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal(14, gStock.GetStockFisicoTipoSaldo_DesdeHasta(1, "K4E", "K4A", "D2", F(3, 1), F(4, 30), vConexion.OdbcConn, Db.Llamada("K4")));
         Assert.Equal(9, gStock.GetStockFisicoTipoSaldo_DesdeHasta(0, "K4E", "K4A", "D2", F(3, 1), F(4, 30), vConexion.OdbcConn, Db.Llamada("K4")));
         Assert.Equal(19, gStock.GetStockFisicoTipoSaldo_DesdeHasta(1, "K4E", "K4A", "D1,D2", F(3, 1), F(4, 30), vConexion.OdbcConn, Db.Llamada("K4")));
+        Exception vError = Assert.Throws<Exception>(() => gStock.GetSaldoStockFisicoMes("K4E", "K4B", "D1", F(4, 15), vConexion.OdbcConn, Db.Llamada("K4")));
+        Assert.Contains("puntero", vError.Message);
         Assert.Equal(11, gStock.GetSaldoStockFisicoMesResumido("K4E", "K4A", F(4, 15), vConexion, Db.Llamada("K4"), out vPermiso));
         Assert.Equal(12, gStock.GetSaldoStockFisicoMesResumido("K4E", "K4A", F(6, 30), vConexion, Db.Llamada("K4"), out vPermiso));
         Assert.Equal(2, gStock.GetStockFisicoMesResumido_tipoSaldo(4, "K4E", "K4A", F(3, 1), F(4, 30), vConexion, Db.Llamada("K4"), out vPermiso));
@@ -130,6 +133,7 @@ namespace DALDataObjectEspecificos.Tests
         Assert.True(vPermiso.Item2);
       }
     }
+
     [Fact]
     public void GetStockAcumuladoResumido_DesdeHasta_MovimientosDeLosResumidos()
     {
@@ -150,6 +154,7 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal(140, vAcumulado(0, false, "CONTMN"));
       }
     }
+
     [Fact]
     public void StockFisicoSaldo_PorDepositoPartidaYArticulo()
     {
@@ -172,6 +177,12 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal(6m, vStock[new DepositoPartidaArticulo("D2", null, "K7A")].Saldo);
         vStock = gStock.GetDatoStockFisicoSaldo(false, 0, "K7E", "K7A", null, "", null, F(4, 30), new DatoStockFisicoSaldoProyeccion() { Articulo = true }, vConexion, Db.Llamada("K7"), out vPermiso);
         Assert.Equal(14m, vStock.Single().Value.Saldo);
+        Assert.Equal(F(4, 20), vStock.Single().Value.FechaUltMov);
+        vStock = gStock.GetDatoStockFisicoSaldo(true, 1, "K7E", "K7A", null, "", F(4, 10), F(4, 25), vProyeccion, vConexion, Db.Llamada("K7"), out vPermiso);
+        Assert.Equal(3m, vStock[new DepositoPartidaArticulo("D2", null, "K7A")].Saldo);
+        Assert.Single(vStock);
+        vStock = gStock.GetDatoStockFisicoSaldo(true, 0, "K7E", "K7A", null, "P2", null, F(4, 15), vProyeccion, vConexion, Db.Llamada("K7"), out vPermiso);
+        Assert.Equal(4m, vStock[new DepositoPartidaArticulo("D1", "P2", "K7A")].Saldo);
         DatosPartida vDatosPartida = new DatosPartida() { Estado = "K7E-K7F", Articulos = new CollectionArticulos() { "K7A" } };
         vStock = gStock.GetDatoStockFisicoSaldoPartidas(false, 0, vDatosPartida, null, F(4, 15), vProyeccion, vConexion, Db.Llamada("K7"), out vPermiso);
         Assert.Equal(2, vStock.Count);
@@ -188,7 +199,8 @@ namespace DALDataObjectEspecificos.Tests
     public void PermisoDenegado_LlegaAlLlamador()
     {
       Limpiar("'KPE'", 3800, "KP");
-      Db.Ejecutar("INSERT INTO permisos_datos (empresa, entidad, accion, valor) VALUES ('KP','ARTICULO','Consulta','KPA'), ('KP','CONSULTASTK','Consulta','D9')",
+      Db.Ejecutar("DELETE FROM permisos_datos WHERE empresa = 'KR'",
+        "INSERT INTO permisos_datos (empresa, entidad, accion, valor) VALUES ('KP','ARTICULO','Consulta','KPA'), ('KP','CONSULTASTK','Consulta','D9'), ('KR','ESTASTK','Consulta','')",
         "INSERT INTO stkfisresumido (estado, articulo, fexistenci, existencia, puntero) VALUES ('KPE','KPA','2024-03-31',4,3801), ('KPE','KPB','2024-03-31',6,3802)");
       ConnectionClass vConexion = Db.Conectar();
       using (vConexion.OdbcConn)
@@ -199,6 +211,8 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal(6, gStock.GetSaldoStockFisicoMesResumido("KPE", "KPB", F(4, 30), vConexion, Db.Llamada("KP"), out vPermiso));
         Assert.True(vPermiso.Item2);
         Assert.Equal(4, gStock.GetSaldoStockFisicoMesResumido("KPE", "KPA", F(4, 30), vConexion, Db.Llamada("KQ"), out vPermiso));
+        gStock.GetStockFisicoMesResumido_tipoSaldo(0, "KPE", "KPB", F(3, 1), F(4, 30), vConexion, Db.Llamada("KR"), out vPermiso);
+        Assert.Equal(new Tuple<string, bool>("ESTASTK", false), vPermiso);
         gStock.GetDatoStockFisicoSaldo(false, 0, "KPE", "KPB", new List<ListaDepositos>() { new ListaDepositos() { Nombre = "D1" }, new ListaDepositos() { Nombre = "D9" } },
           "", null, F(4, 30), new DatoStockFisicoSaldoProyeccion(), vConexion, Db.Llamada("KP"), out vPermiso);
         Assert.Equal(new Tuple<string, bool>("CONSULTASTK", false), vPermiso);
