@@ -62,8 +62,7 @@ namespace DALDataObjectEspecificos
         vDBDataObject = vDALDatosEntidades.GetDBDataObjectFromEntidadPaginar(pEntidadPaginar, vBufferPSIG.GetTipoBD(pConnectionClass, pEmpresa, false));
       }
       int vTamanio = vDBDataObject.GetFieldDeName(pAtributo).Size;
-      // Trailing blanks count as free room, yet they stay in the result.
-      int vCantidad = pValor.TrimEnd().Length;
+      int vCantidad = pValor.Length;
       vResultado = pValor;
       // A value already at or over the field size comes back unchanged.
       for (int i = vCantidad; i < vTamanio; i++)

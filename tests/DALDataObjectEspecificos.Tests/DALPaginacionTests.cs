@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using ConnectionUtils;
+using PSIGContracts;
+using Xunit;
+
+namespace DALDataObjectEspecificos.Tests
+{
+  public class DALPaginacionTests
+  {
+    private static DbField Campo(string pNombre, string pValor, OperadoresLogicos pOperador)
+    {
+      return new DbField() { Nombre = pNombre, Value = pValor, TypeField = "System.String", Operador = pOperador };
+    }
+
+    private static List<string> Columna(PagingResult pResultado, int pIndice)
+    {
+      return pResultado.Valores.Select(v => v[pIndice]).ToList();
+    }
+
+    [Fact]
+    public void GetPagingEntity_DescribeTablaYEntidadCompleja()
+    {
+      ConnectionClass vConexion = Db.Conectar();
+      DALPaginacion vDal = new DALPaginacion();
+      PagingEntity vFamilias = vDal.GetPagingEntity(EntidadPaginar.Familia, vConexion, Db.Cadena, "GE1", true);
+      PagingEntity vLista = vDal.GetPagingEntity(EntidadPaginar.listaarticuloCab, vConexion, Db.Cadena, "GE1", true);
+      Assert.Equal(("familias", "familia", false), (vFamilias.TableName, string.Join(",", vFamilias.PK), vFamilias.Complejo));
+      Assert.Equal(("listaArticulo", "lista", true), (vLista.TableName, string.Join(",", vLista.PK), vLista.Complejo));
+    }
+
+    [Fact]
+    public void PaginacionEntidad_AvanzaYRetrocedeConFiltroYPermiso()
+    {
+      Db.Ejecutar("DELETE FROM familias WHERE familia LIKE 'PE%'",
+        "DELETE FROM permisos_datos WHERE empresa = 'PE1'",
+        "INSERT INTO familias (familia, nombre) VALUES ('PEF01','Uno'),('PEF02','Dos'),('PEF03','Tres'),('PEF04','Cuatro'),"
+          + "('PEF05','Cinco'),('PEF06','Seis'),('PEF07','Siete'),('PEX01','Fuera')",
+        "INSERT INTO permisos_datos (empresa, entidad, accion, valor) VALUES ('PE1','FAMILIAS','Consulta','PEF02')");
+      ConnectionClass vConexion = Db.Conectar();
+      DatosLlamada vLlamada = Db.Llamada("PE1");
+      DALPaginacion vDal = new DALPaginacion();
+      PagingEntity vEntidad = vDal.GetPagingEntity(EntidadPaginar.Familia, vConexion, Db.Cadena, "PE1", true);
+      List<DbField> vFiltros = new List<DbField>() { Campo("familia", "PEF", OperadoresLogicos.like) };
+      List<string> vProyeccion = new List<string>() { "familia", "nombre" };
+
+      PagingResult vPagina1 = vDal.PaginacionEntidad(vEntidad, new List<DbField>(), 3, vProyeccion, vFiltros, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "Familia", "Nombre" }, vPagina1.Campos.Select(c => c.Nombre));
+      Assert.Equal(new[] { "PEF01", "PEF03", "PEF04" }, Columna(vPagina1, 0));
+      Assert.Equal("Tres", vPagina1.Valores[1][1]);
+
+      List<DbField> vDespues = new List<DbField>() { Campo("familia", "PEF04", OperadoresLogicos.Mayor) };
+      PagingResult vPagina2 = vDal.PaginacionEntidad(vEntidad, vDespues, 4, vProyeccion, vFiltros, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "PEF05", "PEF06", "PEF07" }, Columna(vPagina2, 0));
+
+      List<DbField> vAntes = new List<DbField>() { Campo("familia", "PEF05", OperadoresLogicos.OPERADOR_LESS_THAN) };
+      PagingResult vAnterior = vDal.PaginacionEntidad(vEntidad, vAntes, -3, vProyeccion, vFiltros, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "PEF01", "PEF03", "PEF04" }, Columna(vAnterior, 0));
+    }
+
+    [Fact]
+    public void PaginacionEntidadPagina_DevuelveLaSegundaPaginaDeEntidadCompleja()
+    {
+      Db.Ejecutar("DELETE FROM articulo_precio WHERE articulo LIKE 'PP%'",
+        "DELETE FROM lista_precios WHERE lista = 'PPL'",
+        "INSERT INTO lista_precios (lista, decimales) VALUES ('PPL', 2)",
+        "INSERT INTO articulo_precio (articulo, lista, moneda, precioact) VALUES ('PPA01','PPL','USD',10),('PPA02','PPL','USD',20),"
+          + "('PPA03','PPL','USD',30),('PPA04','PPL','USD',40),('PPA05','PPL','USD',50),('PPX01','PPL','USD',60)");
+      ConnectionClass vConexion = Db.Conectar();
+      DatosLlamada vLlamada = Db.Llamada("PP1");
+      DALPaginacion vDal = new DALPaginacion();
+      PagingEntity vEntidad = vDal.GetPagingEntity(EntidadPaginar.listaarticuloCab, vConexion, Db.Cadena, "PP1", true);
+      List<DbField> vFiltros = new List<DbField>() { Campo("articulo", "PPA", OperadoresLogicos.like) };
+      List<string> vProyeccion = new List<string>() { "articulo", "precioact", "decimales" };
+
+      List<PagingResult> vPaginas = Enumerable.Range(1, 3)
+        .Select(p => vDal.PaginacionEntidadPagina(vEntidad, p, 2, vProyeccion, vFiltros, vConexion, vLlamada, Db.Cadena)).ToList();
+      // The query has no ORDER BY: pages follow the engine's order, so only their split is checked.
+      Assert.Equal(new[] { 2, 2, 1 }, vPaginas.Select(p => p.Valores.Count));
+      Assert.Equal(new[] { "PPA01", "PPA02", "PPA03", "PPA04", "PPA05" }, vPaginas.SelectMany(p => Columna(p, 0)).OrderBy(a => a));
+      string[] vFila = vPaginas[1].Valores[0];
+      Assert.Equal(int.Parse(vFila[0].Substring(3)) * 10.0, double.Parse(vFila[1], CultureInfo.InvariantCulture));
+      Assert.Equal("2", vFila[2]);
+    }
+
+    [Fact]
+    public void LlenarParametro_RellenaHastaElAnchoDelCampo()
+    {
+      ConnectionClass vConexion = Db.Conectar();
+      UtilDalDataObjectEspecificos vUtil = UtilDalDataObjectEspecificos.Instance;
+      Assert.Equal("ABzzzzzzzz", vUtil.LlenarParametro("z", "AB", "familia", EntidadPaginar.Familia, vConexion, Db.Cadena, "LP1", true));
+      Assert.Equal("AB  zzzzzz", vUtil.LlenarParametro("z", "AB  ", "familia", EntidadPaginar.Familia, vConexion, Db.Cadena, "LP1", true));
+      Assert.Equal("12345678901", vUtil.LlenarParametro("0", "12345678901", "familia", EntidadPaginar.Familia, vConexion, Db.Cadena, "LP1", true));
+    }
+  }
+}
