@@ -505,7 +505,7 @@ namespace DALDataObjectEspecificos
             {
                 if (!String.IsNullOrEmpty(clausulaWhere))
                 {
-                    clausulaWhere += " AND ";
+                    clausulaWhere = "(" + clausulaWhere + ") AND ";
                 }
                 clausulaWhere = clausulaWhere + "(" + clausulaWhereFiltros + ")";
             }
@@ -657,7 +657,7 @@ namespace DALDataObjectEspecificos
                             orderByAnteriorCadena = " ORDER BY " + orderByAnteriorCadena;
                         }
                     }
-                    orderByAnteriorCadena = orderByAnteriorCadena + " DESC";
+                    orderByAnteriorCadena = orderByAnteriorCadena.Replace(",", " DESC,") + " DESC";
                 }
 
                 if (!String.IsNullOrEmpty(whereAnteriorCadena))

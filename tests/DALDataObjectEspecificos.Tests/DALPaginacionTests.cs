@@ -60,6 +60,52 @@ namespace DALDataObjectEspecificos.Tests
     }
 
     [Fact]
+    public void PaginacionEntidad_ClaveDobleYCampoNoClaveGuardanOrdenYFiltro()
+    {
+      Db.Ejecutar("DELETE FROM articulo_precio WHERE articulo LIKE 'PK%'",
+        "DELETE FROM familias WHERE familia LIKE 'PK%'",
+        "INSERT INTO articulo_precio (articulo, lista) VALUES ('PK01','PKL1'),('PKA1','PKL1'),('PKA1','PKL2'),('PKA2','PKL1'),"
+          + "('PKA2','PKL3'),('PKA3','PKL2')",
+        "INSERT INTO familias (familia, nombre) VALUES ('PKF01','Cc'),('PKF02','Aa'),('PKF03','Bb'),('PKF04','Aa'),('PKF05','Dd'),"
+          + "('PKX01','Zz')");
+      ConnectionClass vConexion = Db.Conectar();
+      DatosLlamada vLlamada = Db.Llamada("PK1");
+      DALPaginacion vDal = new DALPaginacion();
+
+      // Two-column key (articulo, lista), backward: every key column must run descending, and the
+      // key condition (an OR) must stay inside the filter.
+      PagingEntity vPrecios = vDal.GetPagingEntity(EntidadPaginar.ListaPrecioArticulo, vConexion, Db.Cadena, "PK1", true);
+      List<DbField> vAntes = new List<DbField>()
+      {
+        Campo("articulo", "PKA3", OperadoresLogicos.OPERADOR_LESS_THAN), Campo("lista", "PKL2", OperadoresLogicos.OPERADOR_LESS_THAN)
+      };
+      PagingResult vAnterior = vDal.PaginacionEntidad(vPrecios, vAntes, -3, new List<string>() { "articulo", "lista" },
+        new List<DbField>() { Campo("articulo", "PKA", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "PKA1/PKL2", "PKA2/PKL1", "PKA2/PKL3" }, vAnterior.Valores.Select(v => v[0] + "/" + v[1]));
+
+      // Ordered by nombre, a column out of the key, then by familia.
+      PagingEntity vFamilias = vDal.GetPagingEntity(EntidadPaginar.Familia, vConexion, Db.Cadena, "PK1", true);
+      List<DbField> vDespues = new List<DbField>()
+      {
+        Campo("nombre", "Aa", OperadoresLogicos.Mayor), Campo("familia", "PKF04", OperadoresLogicos.Mayor)
+      };
+      PagingResult vSiguiente = vDal.PaginacionEntidad(vFamilias, vDespues, 4, new List<string>() { "familia" },
+        new List<DbField>() { Campo("familia", "PKF", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "PKF03", "PKF01", "PKF05" }, Columna(vSiguiente, 0));
+    }
+
+    [Fact]
+    public void PaginacionEntidad_DiaNoPasaDel31()
+    {
+      ConnectionClass vConexion = Db.Conectar();
+      DALPaginacion vDal = new DALPaginacion();
+      PagingEntity vDia = vDal.GetPagingEntity(EntidadPaginar.dia, vConexion, Db.Cadena, "PD1", true);
+      PagingResult vDias = vDal.PaginacionEntidad(vDia, new List<DbField>() { Campo("numero", "29", OperadoresLogicos.Mayor) }, 5,
+        null, null, vConexion, Db.Llamada("PD1"), Db.Cadena);
+      Assert.Equal(new[] { "29", "30", "31" }, Columna(vDias, 0));
+    }
+
+    [Fact]
     public void PaginacionEntidadPagina_DevuelveLaSegundaPaginaDeEntidadCompleja()
     {
       Db.Ejecutar("DELETE FROM articulo_precio WHERE articulo LIKE 'PP%'",
