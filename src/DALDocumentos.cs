@@ -633,7 +633,8 @@ namespace DALDataObjectEspecificos
             List<Pago> pagos = new List<Pago>();
             string tablaPagos = "pagos";
             string tablaFacCab = "facturas_cabezal";
-            string sql = "SELECT * FROM " + tablaPagos +
+            string sql = "SELECT *, " + tablaFacCab + ".fecha fechaFac, " + tablaFacCab + ".tipodoc tipoDocFac, " +
+                         tablaFacCab + ".numero numeroFac FROM " + tablaPagos +
                          " INNER JOIN " + tablaFacCab + " ON " + tablaFacCab + ".asiento = " + tablaPagos +
                          ".asiento AND " + tablaFacCab + ".lote = " + tablaPagos + ".lote AND " + tablaFacCab + ".fechaasto = " +
                          tablaPagos + ".fecha ";

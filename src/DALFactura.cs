@@ -291,11 +291,10 @@ namespace DALDataObjectEspecificos
                                    };
                     }
                     strrango = lq.ConcatParameterWithAnd(pTableName, val1, val2);
-                    // The date condition is placed before the type/number/position filters. Any
-                    // "?" markers added earlier by ParseStrToStrFiltro would then appear after the
-                    // date markers in the SQL while their parameters sit earlier in the
-                    // collection, so the text order and the parameter order must agree.
-                    result = lq.ConcatStrWithAnd(strrango, result);
+                    // The date condition goes after the type/number/position filters: their "?"
+                    // parameters were added by ParseStrToStrFiltro before the date's, and the text
+                    // order and the parameter order must agree.
+                    result = lq.ConcatStrWithAnd(result, strrango);
                 }
                 else if (Fecha.Contains(",")) // hay varias fechas
                 { 
@@ -345,7 +344,7 @@ namespace DALDataObjectEspecificos
                     // The OR chain is passed to ConcatStrWithAnd as is; whether it gets wrapped in
                     // parentheses before being ANDed with the other filters depends on that
                     // helper.
-                    result = lq.ConcatStrWithAnd(lOR, result);
+                    result = lq.ConcatStrWithAnd(result, lOR);
                 }
                 else // solo una fecha
                 {
@@ -380,7 +379,7 @@ namespace DALDataObjectEspecificos
                                       };
                     }
                     var str = lq.ConcatParameterWithAnd(pTableName, gValue1);
-                    result = lq.ConcatStrWithAnd(str, result);
+                    result = lq.ConcatStrWithAnd(result, str);
                 }
             }
 
