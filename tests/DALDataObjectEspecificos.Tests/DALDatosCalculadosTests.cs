@@ -38,7 +38,16 @@ namespace DALDataObjectEspecificos.Tests
     public void C1_HorasYBoletasPorCliente()
     {
       CargarBoletas("DC1");
-      var vLista = Boletas("DC1", new RangoDateTime(), "", new List<string>(), new List<string>(), 0, false);
+      // The query has no ORDER BY: clients, tickets and lines are compared in key order.
+      var vLista = Boletas("DC1", new RangoDateTime(), "", new List<string>(), new List<string>(), 0, false).OrderBy(b => b.Cliente.Codigo).ToList();
+      foreach (var vCliente in vLista)
+      {
+        vCliente.Boletas = vCliente.Boletas.OrderBy(b => b.NumBoleta).ToArray();
+        foreach (var vBoleta in vCliente.Boletas)
+        {
+          vBoleta.Lineas = vBoleta.Lineas.OrderBy(l => l.NumLinea).ToArray();
+        }
+      }
       Assert.Equal(new[] { "DC1A", "DC1B" }, vLista.Select(b => b.Cliente.Codigo));
       var vA = vLista[0];
       Assert.Equal(new[] { "Cliente A", "DC1K", "Contrato K", "Producto" }, new[] { vA.Cliente.Nombre, vA.Cliente.Contrato, vA.Cliente.NombreContrato, vA.Cliente.Producto });
