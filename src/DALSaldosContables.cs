@@ -953,7 +953,7 @@ namespace DALDataObjectEspecificos
                 List<object> lstOrder = new List<object>();
                 lstOrder.Add("DESC");
                 records = pConnectionClass.ContextoSevenEmpresa.Set(tipoEntidad).Where(queryFinal, lstValores.ToArray())
-                    .OrderBy("mes", lstOrder);
+                    .OrderBy("mes " + lstOrder[0]);
 
                 if (records.Count() >= 0)
                 {
@@ -2134,7 +2134,7 @@ namespace DALDataObjectEspecificos
             }
             if (!string.IsNullOrEmpty(myWhereCompleto))
             {
-                myQuery += " where" + myWhereCompleto;
+                myQuery += " where " + myWhereCompleto;
             }
             
             return myQuery;

@@ -4,8 +4,8 @@ using System.Data.Odbc;
 namespace ConnectionUtils
 {
   /// <summary>
-  /// Connection bundle handed to every DAL method: the open ODBC connection, the engine kind and
-  /// the system database of the data permissions.
+  /// Connection bundle handed to every DAL method: the open ODBC connection, the engine kind, the
+  /// system database of the data permissions and, for a Seven company, its two EF contexts.
   /// </summary>
   public class ConnectionClass
   {
@@ -31,6 +31,21 @@ namespace ConnectionUtils
       OdbcConn.Open();
       TipoBaseDatos = BufferPSIG.Instance(true, true).GetTipoBDDiagnosticos(pConnectionString);
       ConnectionStringSistemaSeven = pConnectionString;
+    }
+
+    /// <summary>
+    /// Seven company: the master rows (BufferPSIG) still come through the ODBC connection of
+    /// pConnectionString, the company tables through the EF context of pConnStrEmpresaSeven and the
+    /// data permissions through the EF context of pConnStrSistemaSeven. The caller reads the three
+    /// strings from its settings.
+    /// </summary>
+    public ConnectionClass(string pConnectionString, string pConnStrEmpresaSeven, string pConnStrSistemaSeven)
+      : this(pConnectionString)
+    {
+      TipoBaseDatos = DALDataObject.TipoBD.Seven;
+      ConnectionStringSistemaSeven = pConnStrSistemaSeven;
+      ContextoSevenSistema = PSIGDatos.BaseSeven.CrearContextoSistema(pConnStrSistemaSeven);
+      ContextoSevenEmpresa = new PSIGDatos.PsigEntities(pConnStrEmpresaSeven);
     }
   }
 }
