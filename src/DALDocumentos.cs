@@ -413,7 +413,8 @@ namespace DALDataObjectEspecificos
             {
                 sql += " WHERE " + oQuery1;
             }
-            cmd.CommandText = sql;
+            // The loop below groups rows by code and document, so they must come in that order.
+            cmd.CommandText = sql + " ORDER BY " + tablaDocs + ".codigo, " + tablaDocs + ".documento";
             OdbcDataReader reader = cmd.ExecuteReader();
             long documentoAnterior = -1;
             long documentoActual = -1;

@@ -67,7 +67,12 @@ namespace DALDataObject
     {
       if (pValor == null || pValor is DBNull)
       {
+        // Like the column readers, a NULL text is empty.
         pCampo.StrValue = "";
+        if (pCampo is CStringField)
+        {
+          ((CStringField)pCampo).Value = "";
+        }
         return;
       }
       pCampo.StrValue = Texto(pValor);
