@@ -49,36 +49,22 @@ namespace DALDataObject
       MasDatos vMasDatos = new MasDatos();
       foreach (DataColumn vColumna in pRow.Table.Columns)
       {
-        vMasDatos.Datos[vColumna.ColumnName] = Texto(pRow[vColumna]);
+        vMasDatos.Datos[vColumna.ColumnName] = Utils.Util.Texto(pRow[vColumna], true);
       }
       return vMasDatos;
     }
 
-    private static string Texto(object pValor)
-    {
-      if (pValor is DateTime)
-      {
-        return ((DateTime)pValor).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
-      }
-      return Convert.ToString(pValor, CultureInfo.InvariantCulture).Trim();
-    }
-
     private static void AsignarValor(CCustomField pCampo, object pValor)
     {
-      if (pValor == null || pValor is DBNull)
-      {
-        // Like the column readers, a NULL text is empty.
-        pCampo.StrValue = "";
-        if (pCampo is CStringField)
-        {
-          ((CStringField)pCampo).Value = "";
-        }
-        return;
-      }
-      pCampo.StrValue = Texto(pValor);
+      // Like the column readers, a NULL reads as empty text and leaves a number as it was.
+      pCampo.StrValue = Utils.Util.Texto(pValor, true);
       if (pCampo is CStringField)
       {
         ((CStringField)pCampo).Value = pCampo.StrValue;
+      }
+      else if (pValor == null || pValor is DBNull)
+      {
+        return;
       }
       else if (pCampo is CIntField)
       {

@@ -23,12 +23,7 @@ namespace Utils
     private static readonly Dictionary<TipoBD, ComponenteValidacion> gInstancias = new Dictionary<TipoBD, ComponenteValidacion>();
     private static readonly Dictionary<string, OdbcConnection> gConexiones = new Dictionary<string, OdbcConnection>();
 
-    private readonly TipoBD gTipoBD;
-
-    private ComponenteValidacion(TipoBD pTipoBD)
-    {
-      gTipoBD = pTipoBD;
-    }
+    private ComponenteValidacion() { }
 
     public static ComponenteValidacion GetInstance(TipoBD pTipoBD)
     {
@@ -37,7 +32,7 @@ namespace Utils
         ComponenteValidacion vInstancia;
         if (!gInstancias.TryGetValue(pTipoBD, out vInstancia))
         {
-          vInstancia = new ComponenteValidacion(pTipoBD);
+          vInstancia = new ComponenteValidacion();
           gInstancias.Add(pTipoBD, vInstancia);
         }
         return vInstancia;

@@ -163,7 +163,10 @@ namespace Utils
       return vValor is DBNull ? null : (byte[])vValor;
     }
 
-    private static string Texto(object pValor, bool pTrim)
+    /// <summary>
+    /// A column value as text: "" for DBNull, a date as yyyy-MM-dd; trimmed when pTrim.
+    /// </summary>
+    internal static string Texto(object pValor, bool pTrim)
     {
       if (pValor is DBNull || pValor == null)
       {
