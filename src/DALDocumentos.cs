@@ -436,37 +436,8 @@ namespace DALDataObjectEspecificos
             while (reader.Read())
             {
                 codigoActual = Utils.Util.GetStr(reader, "codigo", true);
-                if (codigoActual != codigoAnterior)
-                {
-                    if (inventario != null && listaDoc.Count() != 0)
-                    {
-                        inventario.Documentos = listaDoc.ToArray();
-                        inventarios.Add(inventario);
-                    }
-                    inventario = new Inventario();
-                    listaDoc = new List<Documento>();
-                    inventario.Rubro = pRubro;
-                    inventario.SignoRubro = pSignoRubro.ToString();
-                    bool existeCod = true;
-                    DBRubro rubro = entidades.GetRubro(pRubro, pConnectionClass, 
-                                                       pDatosLlamada, out existeCod);
-                    if (rubro != null)
-                    {                        
-                        inventario.NombreRubro = rubro.Nombre.Value;
-                        inventario.MonedaRubro = rubro.Moneda.Value;
-                    }
-                    DBCodigo codigo = entidades.GetCodigo(codigoActual, pConnectionClass, 
-                                                          pDatosLlamada, out existeCod);
-                    if (codigo != null)
-                    {
-                        inventario.NombreCodigo = codigo.Nombre.Value;
-                    }
-                    inventario.Codigo = codigoActual;
-                    codigoAnterior = codigoActual;
-                }
-
                 documentoActual = Utils.Util.GetLong(reader, "documento");
-                if (documentoAnterior != documentoActual)
+                if (documentoAnterior != documentoActual || codigoActual != codigoAnterior)
                 {
                     if (doc != null)
                     {
@@ -496,6 +467,34 @@ namespace DALDataObjectEspecificos
                         {
                             listaDoc.Add(doc);
                         }
+                    }
+                    if (codigoActual != codigoAnterior)
+                    {
+                        if (inventario != null && listaDoc.Count() != 0)
+                        {
+                            inventario.Documentos = listaDoc.ToArray();
+                            inventarios.Add(inventario);
+                        }
+                        inventario = new Inventario();
+                        listaDoc = new List<Documento>();
+                        inventario.Rubro = pRubro;
+                        inventario.SignoRubro = pSignoRubro.ToString();
+                        bool existeCod = true;
+                        DBRubro rubro = entidades.GetRubro(pRubro, pConnectionClass, 
+                                                           pDatosLlamada, out existeCod);
+                        if (rubro != null)
+                        {                        
+                            inventario.NombreRubro = rubro.Nombre.Value;
+                            inventario.MonedaRubro = rubro.Moneda.Value;
+                        }
+                        DBCodigo codigo = entidades.GetCodigo(codigoActual, pConnectionClass, 
+                                                              pDatosLlamada, out existeCod);
+                        if (codigo != null)
+                        {
+                            inventario.NombreCodigo = codigo.Nombre.Value;
+                        }
+                        inventario.Codigo = codigoActual;
+                        codigoAnterior = codigoActual;
                     }
                     doc = new Documento();
                     listaVto = new List<Vencimiento>();

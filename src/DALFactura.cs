@@ -231,9 +231,8 @@ namespace DALDataObjectEspecificos
                     string strrango;
                     if (pTipoBaseDatos == TipoBD.MSAccess || pTipoBaseDatos == TipoBD.SQLITE)
                     {
-                        // The range comparisons here use fecha <= first piece and fecha >= second
-                        // piece, so the comparison directions depend on the order of the two
-                        // pieces. On MSAccess and SQLITE the dates are embedded as string values
+                        // The range comparisons here use fecha >= first piece and fecha <= second
+                        // piece. On MSAccess and SQLITE the dates are embedded as string values
                         // rather than bound parameters.
                         val1 = new ParamValue
                                    {
@@ -241,7 +240,7 @@ namespace DALDataObjectEspecificos
                                        StrValue = Fecha.Split(':')[0],
                                        Tipo = typeof (string),
                                        Value = Fecha.Split(':')[0],
-                                       Operador = OperadoresLogicos.MenorIGualQue
+                                       Operador = OperadoresLogicos.MayorIGualQue
                                    };
                         val2 = new ParamValue
                                    {
@@ -249,7 +248,7 @@ namespace DALDataObjectEspecificos
                                        StrValue = Fecha.Split(':')[1],
                                        Tipo = typeof (string),
                                        Value = Fecha.Split(':')[1],
-                                       Operador = OperadoresLogicos.MayorIGualQue
+                                       Operador = OperadoresLogicos.MenorIGualQue
                                    };
                     }
                     else //postgreSQL y MS SQL
@@ -278,7 +277,7 @@ namespace DALDataObjectEspecificos
                                        Tipo = typeof (int),
                                        Value = DateTime.ParseExact(Fecha.Split(':')[0], "yyyy-MM-dd",
                                                                    CultureInfo.InvariantCulture),
-                                       Operador = OperadoresLogicos.MenorIGualQue
+                                       Operador = OperadoresLogicos.MayorIGualQue
                                    };
                         val2 = new ParamValue
                                    {
@@ -287,7 +286,7 @@ namespace DALDataObjectEspecificos
                                        Tipo = typeof (int),
                                        Value = DateTime.ParseExact(Fecha.Split(':')[1], "yyyy-MM-dd",
                                                                    CultureInfo.InvariantCulture),
-                                       Operador = OperadoresLogicos.MayorIGualQue
+                                       Operador = OperadoresLogicos.MenorIGualQue
                                    };
                     }
                     strrango = lq.ConcatParameterWithAnd(pTableName, val1, val2);
@@ -630,11 +629,6 @@ namespace DALDataObjectEspecificos
                 comm = pConnectionClass.OdbcConn.CreateCommand();
                 lQuery += GetWhereCondition(lmdlin, pFecha, pTipoDoc, pNumero, null, false, false, comm,
                                             pConnectionClass.TipoBaseDatos);
-                // Strips the first two single quotes from the built query. This assumes the WHERE
-                // clause holds at least two; with none, IndexOf returns -1 and Remove throws,
-                // which the catch below turns into "-1".
-                lQuery = lQuery.Remove(lQuery.IndexOf("'"), 1);
-                lQuery = lQuery.Remove(lQuery.IndexOf("'"), 1);
                 comm.CommandText = lQuery;
                 adapter = new OdbcDataAdapter(lQuery, pConnectionClass.OdbcConn);
                 adapter.SelectCommand = comm;

@@ -29,8 +29,7 @@ namespace DALDataObjectEspecificos.Tests
       var vFacturas = gDal.GetFactura("2024-03-05", "FCA", "2", vConexion, "FCF", true);
       Assert.Equal(11, ((CDoubleField)vFacturas.Single().GetFieldDeName("asiento")).Value);
       Assert.Equal(new[] { 1, 2 }, gDal.GetFactura("2024-03-05", "FCA", null, vConexion, "FCF", true).Select(f => ((CIntField)f.GetFieldDeName("numero")).Value).OrderBy(n => n));
-      // In a range the first piece is the upper bound: fecha <= first AND fecha >= second.
-      Assert.Equal(3, gDal.GetFactura("2024-03-31:2024-03-01", "FCA", null, vConexion, "FCF", true).Count);
+      Assert.Equal(3, gDal.GetFactura("2024-03-01:2024-03-31", "FCA", null, vConexion, "FCF", true).Count);
       Assert.Equal(2, gDal.GetFactura("2024-03-05,2024-03-06", "FCA", "1:2", vConexion, "FCF", true).Count);
 
       var vComando = new OdbcCommand();
@@ -62,7 +61,7 @@ namespace DALDataObjectEspecificos.Tests
         "INSERT INTO enlaces (tipodoc, numero, fecha, tipodoc_enlace, numero_enlace, fecha_enlace) VALUES ('FLB', 9, '2024-04-09', 'FLA', 7, '2024-04-02')");
       var vConexion = Db.Conectar();
       Assert.Equal(3, gDal.GetFacturaLineas("2024-04-02", "FLA", "7", "facturas_linea", vConexion, "FLF", true).Length);
-      Assert.Equal(4, gDal.GetFacturaLineas("2024-04-30:2024-04-01", "FLA", null, "facturas_linea", vConexion, "FLF", true).Length);
+      Assert.Equal(4, gDal.GetFacturaLineas("2024-04-01:2024-04-30", "FLA", null, "facturas_linea", vConexion, "FLF", true).Length);
       Assert.Equal(new[] { 1, 2, 3 }, gDal.GetFacturaLineas("2024-04-02,2024-04-05", "FLA", null, "facturas_linea", vConexion, "FLF", true)
         .Select(l => ((CIntField)l.GetFieldDeName("posicion")).Value));
       Assert.Equal("2", gDal.GetMasDatosLineas("2024-04-02", "FLA", "7", "2", vConexion, "FLF", "", true, "N").Datos["posicion"]);
@@ -94,13 +93,15 @@ namespace DALDataObjectEspecificos.Tests
       Assert.Equal("R2", gDal.GetTdocrutn("PDTABLA", "PDA", "R2", vConexion).Rutina.Value);
     }
 
-    [Fact(Skip = "Bloqueado: GetSerieFactura quita las dos primeras comillas del WHERE, y un WHERE con marcadores ? no tiene ninguna: siempre da -1")]
+    [Fact]
     public void GetSerieFactura_SerieDeLaFactura()
     {
       Db.Ejecutar("DELETE FROM facserie WHERE tipodoc = 'SFA'",
         "INSERT INTO facserie (serie, tipodoc, numero, fecha) VALUES ('A', 'SFA', 1, '2024-05-01'), ('B', 'SFA', 2, '2024-05-02')");
       var vConexion = Db.Conectar();
-      Assert.Equal("B", gDal.GetSerieFactura(vConexion, "SFA", "2", "2024-05-02"));
+      Assert.Equal("A", gDal.GetSerieFactura(vConexion, "SFA", "1", "2024-05-01").Trim());
+      Assert.Equal("B", gDal.GetSerieFactura(vConexion, "SFA", "2", "2024-05-02").Trim());
+      Assert.Equal("NO SE ENCONTRO SERIE PARA ESA FECHA, TIPO DOC Y NUMERO", gDal.GetSerieFactura(vConexion, "SFA", "3", "2024-05-02"));
     }
 
     [Fact]
