@@ -1128,7 +1128,7 @@ namespace DALDataObjectEspecificos
             {
                 if (pNot)
                 {
-                    return " WHERE ( " + utilQuerys.ConcatStrWithOR("not( " + pWhere + " ) ", tabla + ".codigo is null ") + " ) ";
+                    return " WHERE ( " + utilQuerys.ConcatStrWithOR("not( " + pWhere + " ) ", tabla + (tabla.StartsWith("articulos") ? ".articulo" : ".codigo") + " is null ") + " ) ";
                 }
                 else
                 {
@@ -2321,7 +2321,7 @@ namespace DALDataObjectEspecificos
             List<Atributo> Atributos = new List<Atributo>();
 
             String odbcQuery = "codigos_atributos";
-            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "' AND " + odbcQuery + ".atributo<>''", pConn);
+            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "' AND " + odbcQuery + ".atributo<>'' ORDER BY " + odbcQuery + ".posicion", pConn);
             DataSet dataSet = new DataSet();
             odbcAdapter.Fill(dataSet);
             
@@ -2352,7 +2352,7 @@ namespace DALDataObjectEspecificos
             List<Vinculo> Vinculos = new List<Vinculo>();
 
             String odbcQuery = "codigos_vinculos";
-            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "' AND " + odbcQuery + ".vinculo<>''", pConn);
+            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "' AND " + odbcQuery + ".vinculo<>'' ORDER BY " + odbcQuery + ".posicion", pConn);
             DataSet dataSet = new DataSet();
             odbcAdapter.Fill(dataSet);
             
@@ -2514,7 +2514,7 @@ namespace DALDataObjectEspecificos
             List<AtributoNull> Atributos = new List<AtributoNull>();
 
             String odbcQuery = "codigos_atributos";
-            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "'", pConn);
+            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "' ORDER BY " + odbcQuery + ".posicion", pConn);
             DataSet dataSet = new DataSet();
             odbcAdapter.Fill(dataSet);
 
@@ -2545,7 +2545,7 @@ namespace DALDataObjectEspecificos
             List<VinculoNull> Vinculos = new List<VinculoNull>();
 
             String odbcQuery = "codigos_vinculos";
-            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "'", pConn);
+            OdbcDataAdapter odbcAdapter = new OdbcDataAdapter("SELECT * FROM " + odbcQuery + " WHERE " + odbcQuery + ".codigo = '" + EscaparComillas(pCodigo) + "' ORDER BY " + odbcQuery + ".posicion", pConn);
             DataSet dataSet = new DataSet();
             odbcAdapter.Fill(dataSet);
 
@@ -3356,7 +3356,8 @@ namespace DALDataObjectEspecificos
 
             odbcCommand += GetWhereConditionGeneric(pDatoArticulo, odbcQuery, pConnectionClass.TipoBaseDatos, comRead, false);
             
-            comRead.CommandText = odbcCommand;
+            // The loop below groups rows by article, so they must come in that order.
+            comRead.CommandText = odbcCommand + " ORDER BY " + odbcQuery + ".articulo, " + odbcQuery + ".posicion";
             OdbcDataReader odbcReader = comRead.ExecuteReader();
 
             DatoArticuloUnidades actual = null;

@@ -215,6 +215,9 @@ namespace DALDataObjectEspecificos.Tests
       Assert.Equal(new byte[] { 0xFF, 0xD8 }, vN.Imagen[1].Imagen.Take(2));
       Assert.Equal(("L1", "EST1"), (vN.ListaUbicaciones.Single().Local, vN.ListaUbicaciones.Single().Ubicacion));
       Assert.Equal(("779016", "ATR"), (vN.Codigobarras, vN.ListaAtributos.Single().Valor));
+      AtributoNull[] vSinAtr = { new AtributoNull() { Posicion = 1, Valor = "ATR", ValorNegado = true } };
+      Assert.Equal(new[] { "E16B", "E16C" }, gDal.GetArticulos02(new DatoArticuloNull() { Articulo = "E16%", ListaAtributos = vSinAtr },
+        new DatoArticuloNullProyeccion(false), gConn, true).Select(a => a.Articulo).OrderBy(a => a));
     }
 
     [Fact]
@@ -230,12 +233,15 @@ namespace DALDataObjectEspecificos.Tests
     public void E18_GetArticulosUnidades_AgrupaPorArticulo()
     {
       Db.Ejecutar("DELETE FROM articulos_unids WHERE articulo LIKE 'E18%'",
-        "INSERT INTO articulos_unids VALUES ('E18A',1,'UN',1,0),('E18A',2,'CJ',12,0),('E18A',3,'',0,0),('E18B',1,'KG',1,3)");
+        "INSERT INTO articulos_unids VALUES ('E18A',2,'CJ',12,0),('E18B',1,'KG',1,3),('E18A',3,'',0,0),('E18A',1,'UN',1,0)");
 
       DatoArticuloUnidades vUnidades = gDal.GetArticulosUnidades(new DatoArticuloUnidades() { Articulo = "E18A" }, gConn).Single();
       Assert.Equal(new[] { "CJ", "UN" }, vUnidades.ListaUnidades.Select(u => u.UnidadNombre).OrderBy(u => u));
       Assert.Equal(12, vUnidades.ListaUnidades.Single(u => u.UnidadNombre == "CJ").FactorConversion);
-      Assert.Equal(3, gDal.GetArticulosUnidades(new DatoArticuloUnidades() { Articulo = "E18%" }, gConn).Single(a => a.Articulo == "E18B").ListaUnidades.Single().Decimales);
+      // Rows of E18A and E18B stored interleaved: one entry per article with all its units
+      List<DatoArticuloUnidades> vTodos = gDal.GetArticulosUnidades(new DatoArticuloUnidades() { Articulo = "E18%" }, gConn);
+      Assert.Equal(new[] { "E18A2", "E18B1" }, vTodos.Select(a => a.Articulo + a.ListaUnidades.Count));
+      Assert.Equal(3, vTodos[1].ListaUnidades.Single().Decimales);
     }
 
     [Fact]

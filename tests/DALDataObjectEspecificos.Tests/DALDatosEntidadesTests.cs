@@ -159,8 +159,8 @@ namespace DALDataObjectEspecificos.Tests
       Db.Ejecutar("DELETE FROM codigos_atributos WHERE codigo = 'E4C'",
         "DELETE FROM codigos_vinculos WHERE codigo = 'E4C'",
         "DELETE FROM codigos_txt WHERE codigo = 'E4C'",
-        "INSERT INTO codigos_atributos (codigo, posicion, atributo) VALUES ('E4C', 1, 'A1'), ('E4C', 2, ''), ('E4C', 3, 'A3')",
-        "INSERT INTO codigos_vinculos (codigo, posicion, vinculo) VALUES ('E4C', 1, ''), ('E4C', 2, 'V2')",
+        "INSERT INTO codigos_atributos (codigo, posicion, atributo) VALUES ('E4C', 3, 'A3'), ('E4C', 1, 'A1'), ('E4C', 2, '')",
+        "INSERT INTO codigos_vinculos (codigo, posicion, vinculo) VALUES ('E4C', 4, 'V4'), ('E4C', 1, ''), ('E4C', 2, 'V2')",
         "INSERT INTO codigos_txt (codigo, posicion, texto) VALUES ('E4C', 2, 'segunda'), ('E4C', 1, 'primera')");
       ConnectionClass vConexion = Db.Conectar();
       var vDiccionario = gDal.GetAtributosCodificablesCliente("E4C", vConexion.OdbcConn);
@@ -169,10 +169,10 @@ namespace DALDataObjectEspecificos.Tests
       string vTexto = "primera" + Environment.NewLine + "segunda" + Environment.NewLine;
       Assert.Equal(vTexto, gDal.GetDatosAdicionalesCodigo("E4C", vConexion));
       Assert.Equal(vTexto, gDal.GetTxtDatosCodigo("E4C", vConexion.OdbcConn));
-      Assert.Equal(new[] { "1A1", "3A3" }, gDal.GetAtributosDeCodigo("E4C", vConexion.OdbcConn).Select(a => a.Posicion + a.Valor).OrderBy(s => s));
-      Assert.Equal("2V2", gDal.GetVinculosDeCodigo("E4C", vConexion.OdbcConn).Select(v => v.Posicion + v.Valor).Single());
-      Assert.Equal(new[] { "1A1", "3A3" }, gDal.GetAtributosNullDeCodigo("E4C", vConexion.OdbcConn).Select(a => a.Posicion + a.Valor).OrderBy(s => s));
-      Assert.Equal("2V2", gDal.GetVinculosNullDeCodigo("E4C", vConexion.OdbcConn).Select(v => v.Posicion + v.Valor).Single());
+      Assert.Equal(new[] { "1A1", "3A3" }, gDal.GetAtributosDeCodigo("E4C", vConexion.OdbcConn).Select(a => a.Posicion + a.Valor));
+      Assert.Equal(new[] { "2V2", "4V4" }, gDal.GetVinculosDeCodigo("E4C", vConexion.OdbcConn).Select(v => v.Posicion + v.Valor));
+      Assert.Equal(new[] { "1A1", "3A3" }, gDal.GetAtributosNullDeCodigo("E4C", vConexion.OdbcConn).Select(a => a.Posicion + a.Valor));
+      Assert.Equal(new[] { "2V2", "4V4" }, gDal.GetVinculosNullDeCodigo("E4C", vConexion.OdbcConn).Select(v => v.Posicion + v.Valor));
     }
 
     [Fact]
