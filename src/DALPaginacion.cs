@@ -325,6 +325,10 @@ namespace DALDataObjectEspecificos
             if (OrdenaPorCampoNoPK)
             {
                 ParamValue objParamCampoNoPK = new ParamValue { Name = ParamCampoNoPK.Nombre.ToLower(), StrValue = ParamCampoNoPK.Value.ToString(), Tipo = Type.GetType(ParamCampoNoPK.TypeField), Value = ParamCampoNoPK.Value, Operador = ParamCampoNoPK.Operador };
+                if (pPagingEntity.Complejo)
+                {
+                    tableName = dbDataObj1.ExistePropertieName(ParamCampoNoPK.Nombre) ? dbDataObj1.TableName : dbDataObj2.TableName;
+                }
                 string clausulaPKP1 = utilQuery.ConcatParameterWithAnd(tableName, objParamCampoNoPK, null, false);
 
                 if (!String.IsNullOrEmpty(clausulaPKP1))
@@ -781,9 +785,9 @@ namespace DALDataObjectEspecificos
             {
                 if (String.IsNullOrEmpty(orderByAnteriorCadena))
                 {
-                    orderByAnteriorCadena = orderByAnteriorCadena + " ORDER BY " + tableName + "." + String.Join("," + tableName + ".", pPagingEntity.PK);
+                    orderByAnteriorCadena = " ORDER BY " + GetOrderBy(pPagingEntity, new List<DbField>(), false, true, dbDataObj1, dbDataObj2);
                 }
-                orderByAnteriorCadena = orderByAnteriorCadena + " DESC";
+                orderByAnteriorCadena = orderByAnteriorCadena.Replace(",", " DESC,") + " DESC";
             }
 
             UtilDalDataObjectEspecificos util = UtilDalDataObjectEspecificos.Instance;
@@ -845,8 +849,8 @@ namespace DALDataObjectEspecificos
 
             int i = 0;
             DataTable tablaResultado = new DataTable();
-            int pagIni = pPagina * pCantidad - 1;
-            int pagFin = pPagina * pCantidad - pCantidad;
+            int pagIni = pPagina * Math.Abs(pCantidad) - 1;
+            int pagFin = pPagina * Math.Abs(pCantidad) - Math.Abs(pCantidad);
             while (resultado.Read() && (i <= pagIni))
             {
                 List<string> tupla = GetListObject_DbFieldFromDataReader(entidadPaginar, resultado, pProyeccion, pListaBase, pConnectionClass, pDatosLlamada, pConnectionString);

@@ -64,6 +64,9 @@ namespace DALDataObjectEspecificos.Tests
     {
       Db.Ejecutar("DELETE FROM articulo_precio WHERE articulo LIKE 'PK%'",
         "DELETE FROM familias WHERE familia LIKE 'PK%'",
+        "DELETE FROM articulo_proveedor WHERE proveedor LIKE 'PK%'", "DELETE FROM codigos WHERE codigo LIKE 'PK%'",
+        "INSERT INTO codigos (codigo, nombre) VALUES ('PKC1','Uno'),('PKC2','Dos'),('PKC3','Tres')",
+        "INSERT INTO articulo_proveedor (articulo, proveedor) VALUES ('PKA2','PKC1'),('PKA1','PKC2'),('PKA1','PKC3'),('PKA3','PKC1')",
         "INSERT INTO articulo_precio (articulo, lista) VALUES ('PK01','PKL1'),('PKA1','PKL1'),('PKA1','PKL2'),('PKA2','PKL1'),"
           + "('PKA2','PKL3'),('PKA3','PKL2')",
         "INSERT INTO familias (familia, nombre) VALUES ('PKF01','Cc'),('PKF02','Aa'),('PKF03','Bb'),('PKF04','Aa'),('PKF05','Dd'),"
@@ -92,6 +95,16 @@ namespace DALDataObjectEspecificos.Tests
       PagingResult vSiguiente = vDal.PaginacionEntidad(vFamilias, vDespues, 4, new List<string>() { "familia" },
         new List<DbField>() { Campo("familia", "PKF", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena);
       Assert.Equal(new[] { "PKF03", "PKF01", "PKF05" }, Columna(vSiguiente, 0));
+
+      // Complex entity (key proveedor) ordered by articulo: each column is named with its own table.
+      PagingEntity vAcuerdos = vDal.GetPagingEntity(EntidadPaginar.AcuerdoXArticuloCodigo, vConexion, Db.Cadena, "PK1", true);
+      List<DbField> vTras = new List<DbField>()
+      {
+        Campo("articulo", "PKA1", OperadoresLogicos.Mayor), Campo("proveedor", "PKC2", OperadoresLogicos.Mayor)
+      };
+      PagingResult vAcuerdosSiguientes = vDal.PaginacionEntidad(vAcuerdos, vTras, 4, new List<string>() { "articulo", "proveedor" },
+        new List<DbField>() { Campo("proveedor", "PKC", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "PKA1/PKC3", "PKA2/PKC1", "PKA3/PKC1" }, vAcuerdosSiguientes.Valores.Select(v => v[0] + "/" + v[1]));
     }
 
     [Fact]
@@ -106,13 +119,15 @@ namespace DALDataObjectEspecificos.Tests
     }
 
     [Fact]
-    public void PaginacionEntidadPagina_DevuelveLaSegundaPaginaDeEntidadCompleja()
+    public void PaginacionEntidadPagina_DevuelveLaSegundaPaginaYHaciaAtrasLasUltimasClaves()
     {
       Db.Ejecutar("DELETE FROM articulo_precio WHERE articulo LIKE 'PP%'",
-        "DELETE FROM lista_precios WHERE lista = 'PPL'",
-        "INSERT INTO lista_precios (lista, decimales) VALUES ('PPL', 2)",
+        "DELETE FROM lista_precios WHERE lista LIKE 'PP%'", "DELETE FROM monedas WHERE moneda LIKE 'PV%'",
+        "INSERT INTO lista_precios (lista, decimales) VALUES ('PPL', 2),('PPM', 2),('PPN', 2)",
         "INSERT INTO articulo_precio (articulo, lista, moneda, precioact) VALUES ('PPA01','PPL','USD',10),('PPA02','PPL','USD',20),"
-          + "('PPA03','PPL','USD',30),('PPA04','PPL','USD',40),('PPA05','PPL','USD',50),('PPX01','PPL','USD',60)");
+          + "('PPA03','PPL','USD',30),('PPA04','PPL','USD',40),('PPA05','PPL','USD',50),('PPX01','PPL','USD',60),"
+          + "('PPB01','PPM','USD',1),('PPB02','PPN','USD',2),('PPB03','PPL','USD',3)",
+        "INSERT INTO monedas (moneda) VALUES ('PVM1'),('PVM2'),('PVM3'),('PVM4'),('PVM5')");
       ConnectionClass vConexion = Db.Conectar();
       DatosLlamada vLlamada = Db.Llamada("PP1");
       DALPaginacion vDal = new DALPaginacion();
@@ -128,6 +143,15 @@ namespace DALDataObjectEspecificos.Tests
       string[] vFila = vPaginas[1].Valores[0];
       Assert.Equal(int.Parse(vFila[0].Substring(3)) * 10.0, double.Parse(vFila[1], CultureInfo.InvariantCulture));
       Assert.Equal("2", vFila[2]);
+
+      // A negative count reads backward: page 1 holds the last keys, in descending order.
+      PagingEntity vMonedas = vDal.GetPagingEntity(EntidadPaginar.Moneda, vConexion, Db.Cadena, "PP1", true);
+      PagingResult vUltimas = vDal.PaginacionEntidadPagina(vMonedas, 1, -2, new List<string>() { "moneda" },
+        new List<DbField>() { Campo("moneda", "PVM", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "PVM5", "PVM4" }, Columna(vUltimas, 0));
+      PagingResult vUltimasListas = vDal.PaginacionEntidadPagina(vEntidad, 1, -2, vProyeccion,
+        new List<DbField>() { Campo("articulo", "PPB", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena);
+      Assert.Equal(new[] { "PPB02", "PPB01" }, Columna(vUltimasListas, 0));
     }
 
     [Fact]
