@@ -150,7 +150,8 @@ namespace DALDataObjectEspecificos
             if (!string.IsNullOrEmpty(lWhereCon))
                 lQuerySelect = lQuerySelect + " WHERE " + lWhereCon;
 
-            lConsulta.CommandText = lQuerySelect;
+            // The loop below groups rows by client and ticket, so they must come in that order.
+            lConsulta.CommandText = lQuerySelect + " ORDER BY " + lTabla_cab_bolepro + ".cliente, " + lTabla_cab_bolepro + ".boleta";
 
             // The reader stays open while GetCodigo and the attribute lookups run on the same
             // connection for each new ticket and client.

@@ -17,13 +17,13 @@ namespace DALDataObjectEspecificos.Tests
           + " ('" + p + "T','Tecnico',0), ('" + p + "E','Encargado',0), ('" + p + "K','Contrato K',0)",
         "INSERT INTO codigos_atributos VALUES ('" + p + "A',9,'" + p + "K'), ('" + p + "A',10,'Producto')",
         "INSERT INTO cab_bolepro VALUES ('" + p + "A',901,'2024-05-02','FAC','Ante 1','" + p + "E','Sol 1'),"
-          + " ('" + p + "A',902,'2024-05-03','NOF','Ante 2','" + p + "E','Sol 2'),"
-          + " ('" + p + "B',903,'2024-05-04','FAC','Ante 3','" + p + "E','Sol 3')",
+          + " ('" + p + "B',903,'2024-05-04','FAC','Ante 3','" + p + "E','Sol 3'),"
+          + " ('" + p + "A',902,'2024-05-03','NOF','Ante 2','" + p + "E','Sol 2')",
         "INSERT INTO lin_bolepro VALUES ('" + p + "A',901,'2024-05-02','" + p + "T',90,'60',1,'Tarea 1','OK',900,1030,'" + p + "A','2024-05-02',901),"
           + " ('" + p + "A',901,'2024-05-02','" + p + "T',45,'',2,'Tarea 2','OK',1030,1115,'','2024-05-02',901),"
-          + " ('" + p + "A',902,'2024-05-03','" + p + "T',30,'',1,'Tarea 3','OK',800,830,'" + p + "A','2024-05-03',902),"
           + " ('" + p + "B',903,'2024-05-04','" + p + "T',60,'',1,'Tarea 4','OK',800,900,'" + p + "B','2024-05-04',903),"
-          + " ('" + p + "B',903,'2024-05-04','" + p + "T',15,'',2,'Tarea 5','OK',900,915,'" + p + "B','2024-05-04',903)");
+          + " ('" + p + "B',903,'2024-05-04','" + p + "T',15,'',2,'Tarea 5','OK',900,915,'" + p + "B','2024-05-04',903),"
+          + " ('" + p + "A',902,'2024-05-03','" + p + "T',30,'',1,'Tarea 3','OK',800,830,'" + p + "A','2024-05-03',902)");
     }
 
     private static List<BoletasCliente> Boletas(string p, RangoDateTime pFechas, string pTecnico, List<string> pFacturacion,
@@ -38,15 +38,11 @@ namespace DALDataObjectEspecificos.Tests
     public void C1_HorasYBoletasPorCliente()
     {
       CargarBoletas("DC1");
-      // The query has no ORDER BY: clients, tickets and lines are compared in key order.
-      var vLista = Boletas("DC1", new RangoDateTime(), "", new List<string>(), new List<string>(), 0, false).OrderBy(b => b.Cliente.Codigo).ToList();
-      foreach (var vCliente in vLista)
+      // Tickets are stored with the clients alternating; the lines of a ticket come in no set order.
+      var vLista = Boletas("DC1", new RangoDateTime(), "", new List<string>(), new List<string>(), 0, false);
+      foreach (var vBoleta in vLista.SelectMany(c => c.Boletas))
       {
-        vCliente.Boletas = vCliente.Boletas.OrderBy(b => b.NumBoleta).ToArray();
-        foreach (var vBoleta in vCliente.Boletas)
-        {
-          vBoleta.Lineas = vBoleta.Lineas.OrderBy(l => l.NumLinea).ToArray();
-        }
+        vBoleta.Lineas = vBoleta.Lineas.OrderBy(l => l.NumLinea).ToArray();
       }
       Assert.Equal(new[] { "DC1A", "DC1B" }, vLista.Select(b => b.Cliente.Codigo));
       var vA = vLista[0];
