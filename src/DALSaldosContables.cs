@@ -469,7 +469,7 @@ namespace DALDataObjectEspecificos
 
             myReader.Dispose();
             myCmd.Dispose();
-            return ret;
+            return ultFecha;
 #endregion
         }
 
@@ -1362,7 +1362,7 @@ namespace DALDataObjectEspecificos
                                         double impme = Convert.ToDouble(record2.impme);
                                         double imptr = Convert.ToDouble(record2.imptr);
 
-                                        EvolucionContablesAlDiaSevenCalculo(impmn, impme, imptr, pFecha, lastModificationDate, record2.dbcr,
+                                        EvolucionContablesAlDiaSevenCalculo(impmn, impme, imptr, fecha, ref lastModificationDate, record2.dbcr,
                                             ref debitoMN, ref debitoMR, ref debitoTR, ref creditosMN, ref creditosMR, ref creditosTR,
                                             pMoneRubroEqualMoneSis);
                                     }
@@ -1392,7 +1392,7 @@ namespace DALDataObjectEspecificos
 
                             string dbcr = record.GetType().InvokeMember("dbcr", BindingFlags.GetProperty, null, record, null).ToString();
 
-                            EvolucionContablesAlDiaSevenCalculo(impmn, impme, imptr, pFecha, lastModificationDate, dbcr,
+                            EvolucionContablesAlDiaSevenCalculo(impmn, impme, imptr, Convert.ToDateTime(record.GetType().InvokeMember("fecha", BindingFlags.GetProperty, null, record, null)), ref lastModificationDate, dbcr,
                                 ref debitoMN, ref debitoMR, ref debitoTR, ref creditosMN, ref creditosMR, ref creditosTR,
                                 pMoneRubroEqualMoneSis);
                         }
@@ -1580,12 +1580,7 @@ namespace DALDataObjectEspecificos
                     List<string> pListaCodigos = UtilStr.GetListFromString(pCodigo, ',');
                     if (!string.IsNullOrEmpty(pCodigo.Replace(",", "")))
                     {
-                        if (pCodigo1.Equals(pListaCodigos[0]) &&
-                            pCodigo2.Equals(pListaCodigos[1]) &&
-                            pCodigo3.Equals(pListaCodigos[2]) &&
-                            pCodigo4.Equals(pListaCodigos[3]) &&
-                            pCodigo5.Equals(pListaCodigos[4]) &&
-                            pCodigo6.Equals(pListaCodigos[5]))
+                        if (new[] { pCodigo1, pCodigo2, pCodigo3, pCodigo4, pCodigo5, pCodigo6 }.Take(pListaCodigos.Count).SequenceEqual(pListaCodigos))
                         {
                             return true;
                         }
@@ -1606,7 +1601,7 @@ namespace DALDataObjectEspecificos
         }
 
         private void EvolucionContablesAlDiaSevenCalculo(double pImpMN, double pImpME, double pImpTR, DateTime pFecha, 
-        DateTime pUltActualizacion, string pDbcr, ref double pDebitosMN, ref double pDebitosME,
+        ref DateTime pUltActualizacion, string pDbcr, ref double pDebitosMN, ref double pDebitosME,
         ref double pDebitosTR, ref double pCreditosMN, ref double pCreditosME, ref double pCreditosTR,
         bool pMoneRubroEqualMoneSis)
         {
@@ -2136,6 +2131,7 @@ namespace DALDataObjectEspecificos
             {
                 myQuery += " where " + myWhereCompleto;
             }
+            myQuery += " order by " + myTablaEstadoCtas + ".fecha";
             
             return myQuery;
         }

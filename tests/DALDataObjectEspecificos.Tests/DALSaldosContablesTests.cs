@@ -151,11 +151,13 @@ namespace DALDataObjectEspecificos.Tests
     {
       Db.Ejecutar("DELETE FROM saldos_por_mes WHERE puntero = 1 AND concepto = 'EJER'",
         "INSERT INTO saldos_por_mes (mes, puntero, concepto, ajuste, ejercicio) VALUES ('2023-07-01', 1, 'EJER', 0, '2023-07-01'), "
-        + "('2023-08-01', 1, 'EJER', 0, '2023-07-01'), ('2024-07-01', 1, 'EJER', 0, '2024-07-01'), ('2024-08-01', 1, 'EJER', 0, '2024-07-01')");
+        + "('2023-08-01', 1, 'EJER', 0, '2023-07-01'), ('2024-07-01', 1, 'EJER', 0, '2024-07-01')");
       ConnectionClass vConn = Db.Conectar();
 
       Assert.Equal(new DateTime(2024, 7, 1), gDal.GetFechaUltimaActualizacion(true, new DateTime(2024, 9, 15), 0, vConn));
       Assert.Equal(new DateTime(2023, 7, 1), gDal.GetFechaUltimaActualizacion(true, new DateTime(2024, 9, 15), 13, vConn));
+      // A fiscal year of one row.
+      Assert.Equal(new DateTime(2024, 7, 1), gDal.GetFechaUltimaActualizacion(false, new DateTime(2024, 1, 1), 0, vConn));
     }
 
     [Fact]
@@ -175,7 +177,7 @@ namespace DALDataObjectEspecificos.Tests
       ConnectionClass vSeven = ConectarSeven();
       DatosLlamada vLlamada = Db.Llamada("S6");
       RubrosSigno vRubro = new RubrosSigno() { Rubro = "S6R", Signo = 1 };
-      var vCasos = new[] { Tuple.Create("S6C", "", false), Tuple.Create("S6G", "", true), Tuple.Create("", "", false), Tuple.Create("S6C,,,,,", "S6V", false) };
+      var vCasos = new[] { Tuple.Create("S6C", "", false), Tuple.Create("S6G", "", true), Tuple.Create("", "", false), Tuple.Create("S6C,,,,,", "S6V", false), Tuple.Create("S6C,", "S6V", false) };
 
       foreach (bool vInicial in new[] { true, false })
       {
@@ -183,8 +185,10 @@ namespace DALDataObjectEspecificos.Tests
         {
           SaldosContablesImportes vOdbc = gDal.EvolucionSaldosContablesAlDia(vInicial, vRubro, vCaso.Item1, vCaso.Item2, vCaso.Item3,
             new DateTime(2024, 3, 10), false, vConn, vLlamada, null, true);
-          Assert.Equal(Cifras(vOdbc), Cifras(gDal.EvolucionSaldosContablesAlDia(vInicial, vRubro, vCaso.Item1, vCaso.Item2, vCaso.Item3,
-            new DateTime(2024, 3, 10), false, vSeven, vLlamada, null, true)));
+          SaldosContablesImportes vSiete = gDal.EvolucionSaldosContablesAlDia(vInicial, vRubro, vCaso.Item1, vCaso.Item2, vCaso.Item3,
+            new DateTime(2024, 3, 10), false, vSeven, vLlamada, null, true);
+          Assert.Equal(Cifras(vOdbc), Cifras(vSiete));
+          Assert.Equal(vOdbc.FechaUltimoMovimiento, vSiete.FechaUltimoMovimiento);
         }
       }
       Assert.Equal("0/0/0 100/10/1 -100/-10/-1", string.Join(" ", Cifras(gDal.EvolucionSaldosContablesAlDia(true, vRubro, "S6C", "", false,
@@ -225,8 +229,8 @@ namespace DALDataObjectEspecificos.Tests
         "DELETE FROM codigos WHERE codigo = 'S8C'", "DELETE FROM codigos_por_grupo WHERE grupo = 'S8G'",
         "DELETE FROM asientos WHERE lote = 'S8L'", "DELETE FROM facturas_cabezal WHERE tipodoc = 'S8T'",
         "INSERT INTO mayor (rubro, fecha, tipo, dbcr, asiento, diario, lote, dife, codigo, documento, refe, fvalor, impmn, impme, imptr) VALUES "
-        + "('S8R', '2024-05-03', 1, 'D', 81, 1, 'S8L', 0, 'S8C', 501, 'Primera', '2024-06-03', 120.5, 12, 1), "
         + "('S8R', '2024-05-09', 1, 'C', 82, 1, 'S8L', 0, 'S8C', 502, 'Segunda', '2024-06-09', 20, 2, 0), "
+        + "('S8R', '2024-05-03', 1, 'D', 81, 1, 'S8L', 0, 'S8C', 501, 'Primera', '2024-06-03', 120.5, 12, 1), "
         + "('S8R', '2024-06-01', 1, 'C', 83, 1, 'S8L', 0, 'S8C', 503, 'Fuera', '2024-06-09', 9, 0, 0)",
         "INSERT INTO estados_de_cuentas (rubro, fecha, tipo, dbcr, asiento, diario, lote, dife, codigo) "
         + "SELECT rubro, fecha, tipo, dbcr, asiento, diario, lote, dife, codigo FROM mayor WHERE rubro = 'S8R'",
@@ -238,7 +242,8 @@ namespace DALDataObjectEspecificos.Tests
 
       EstaCta vEstado = gDal.GetEstaCta("S8BAS", new List<string>() { "S8R" }, "S8C", new DateTime(2024, 5, 1), new DateTime(2024, 5, 31), "impmn", false, vConn);
       Assert.Equal("Cliente S8|s8@example.test|S8BAS|impmn", vEstado.Nombre + "|" + vEstado.EMail + "|" + vEstado.Base + "|" + vEstado.Moneda);
-      EstaCtaLinea[] vLineas = vEstado.Lineas.OrderBy(l => l.Asiento).ToArray();
+      // Stored out of date order, the lines come by date.
+      EstaCtaLinea[] vLineas = vEstado.Lineas;
       Assert.Equal(new[] { 81.0, 82 }, vLineas.Select(l => l.Asiento));
       Assert.Equal(new[] { 0, 1 }, vLineas.Select(l => l.DbCr));
       Assert.Equal(new[] { 120.5, 20 }, vLineas.Select(l => l.Importe));
