@@ -796,7 +796,7 @@ namespace DALDataObjectEspecificos
 
                     int lPuntero = Convert.ToInt32(dr["puntero"]);
                     double lStrSaldo = GetStockMesTipoStock_DesdeHasta(pTipoSaldo, lPuntero, pFechaDesde, pFechaHasta, pConnectionClass.OdbcConn);
-                    lReturn = lStrSaldo;
+                    lReturn += lStrSaldo;
                 }
 
                 dr.Dispose();
@@ -971,7 +971,6 @@ namespace DALDataObjectEspecificos
             {
                 if (pListaStock.Any(item => item.Value.Deposito == pDatoStockFisicoSaldoNuevo.Deposito
                 && item.Value.Articulo == pDatoStockFisicoSaldoNuevo.Articulo
-                && item.Value.Estado == pDatoStockFisicoSaldoNuevo.Estado
                 && item.Value.Partida == pDatoStockFisicoSaldoNuevo.Partida))
                 {
                     DatoStockFisicoSaldo lDatoStockFisicoSaldo;
@@ -1023,6 +1022,8 @@ namespace DALDataObjectEspecificos
                         }//Depósito
                     }
                 }
+                if (!pTienePermiso.Item2)
+                    return lDevolver;
                 
 
             
@@ -1163,7 +1164,8 @@ namespace DALDataObjectEspecificos
             {
                 foreach (TerminoClass Estado in TerminosDeFormula.GetTerminos(pDatosPartida.Estado))
                 {
-                    lDevolver = LogicaHayDepositos(Estado, pDatosPartida, pAlDia, pTipoSaldo, pFechaDesde, pFechaHasta, pProyeccion, pConnectionClass, pDatosLlamada, lDevolver, out pTienePermiso);
+                    lDevolver = LogicaHayDepositos(Estado, pDatosPartida, pAlDia, pTipoSaldo, pFechaDesde, pFechaHasta, pProyeccion, pConnectionClass, pDatosLlamada, lDevolver, out Tuple<string, bool> lPermiso);
+                    pTienePermiso = pTienePermiso.Item2 ? lPermiso : pTienePermiso;
                 }
             }
             else
@@ -1184,7 +1186,8 @@ namespace DALDataObjectEspecificos
             {
                 foreach (string Deposito in pDatosPartida.Depositos)
                 {
-                    pResultDictionary = LogicaDepsitos(Estado, Deposito, pDatosPartida.Articulos, pDatosPartida.Partidas, pAlDia, pTipoSaldo, pFechaDesde, pFechaHasta, pProyeccion, pConnectionClass, pDatosLlamada, pResultDictionary, out pTienePermiso);
+                    pResultDictionary = LogicaDepsitos(Estado, Deposito, pDatosPartida.Articulos, pDatosPartida.Partidas, pAlDia, pTipoSaldo, pFechaDesde, pFechaHasta, pProyeccion, pConnectionClass, pDatosLlamada, pResultDictionary, out Tuple<string, bool> lPermiso);
+                    pTienePermiso = pTienePermiso.Item2 ? lPermiso : pTienePermiso;
                 }
             }
             else
@@ -1203,7 +1206,8 @@ namespace DALDataObjectEspecificos
             {
                 foreach (string Articulo in Articulos)
                 {
-                    pResultDictionary = LogicaArticulos(Estado, Deposito, Articulo, ListaPartidas, pAlDia, pTipoSaldo, pFechaDesde, pFechaHasta, pProyeccion, pConnectionClass, pDatosLlamada, pResultDictionary, out pTienePermiso);
+                    pResultDictionary = LogicaArticulos(Estado, Deposito, Articulo, ListaPartidas, pAlDia, pTipoSaldo, pFechaDesde, pFechaHasta, pProyeccion, pConnectionClass, pDatosLlamada, pResultDictionary, out Tuple<string, bool> lPermiso);
+                    pTienePermiso = pTienePermiso.Item2 ? lPermiso : pTienePermiso;
                 }
             }
             else
@@ -1397,7 +1401,7 @@ namespace DALDataObjectEspecificos
             }//Articulo
             else if (!gComponenteValidacion.ValidarPermisoDato(pDatosLlamada, "CONSULTASTK", "Consulta", pDeposito, pConnectionClass.TipoBaseDatos, pConnectionClass.ConnectionStringSistemaSeven, pConnectionClass.ContextoSevenSistema))
             {
-                pPermiso = new Tuple<string, bool>("ARTICULO", false);
+                pPermiso = new Tuple<string, bool>("CONSULTASTK", false);
             }//Depósito
             else
             {
@@ -1580,7 +1584,7 @@ namespace DALDataObjectEspecificos
             }//Articulo
             else if (!gComponenteValidacion.ValidarPermisoDato(pDatosLlamada, "CONSULTASTK", "Consulta", pDeposito, pConnectionClass.TipoBaseDatos, pConnectionClass.ConnectionStringSistemaSeven, pConnectionClass.ContextoSevenSistema))
             {
-                pPermiso = new Tuple<string, bool>("ARTICULO", false);
+                pPermiso = new Tuple<string, bool>("CONSULTASTK", false);
             }//Depósito
             else
             {

@@ -93,10 +93,10 @@ namespace DALDataObjectEspecificos.Tests
     {
       Limpiar("'K4E'", 3400, "K4");
       Db.Ejecutar("INSERT INTO stockfisico (estado, articulo, deposito, puntero, existencia, fexistenci) VALUES ('K4E','K4A','D1',3401,5,'2024-03-31'), ('K4E','K4A','D2',3402,7,'2024-05-31'), ('K4E','K4B','D1',NULL,1,'2024-05-31')",
-        "INSERT INTO stkfisresumido (estado, articulo, fexistenci, existencia, puntero) VALUES ('K4E','K4A','2024-05-31',12,3403)",
+        "INSERT INTO stkfisresumido (estado, articulo, fexistenci, existencia, puntero) VALUES ('K4E','K4A','2024-05-31',12,3403), ('K4E','K4B','2024-05-31',1,3404)",
         gMeses + "(3401,'2024-03-01',5,5,0,0,'2024-03-02'), (3402,'2024-03-01',4,6,2,0,'2024-03-03'), (3402,'2024-03-15',0,100,0,1,'2024-03-15'),"
         + " (3402,'2024-04-01',9,8,3,0,'2024-04-04'), (3402,'2024-05-01',7,1,3,0,'2024-05-05'),"
-        + " (3403,'2024-03-01',8,8,0,0,'2024-03-06'), (3403,'2024-04-01',11,5,2,0,'2024-04-07')");
+        + " (3403,'2024-03-01',8,8,0,0,'2024-03-06'), (3403,'2024-04-01',11,5,2,0,'2024-04-07'), (3404,'2024-04-01',0,0,3,0,'2024-04-08')");
       ConnectionClass vConexion = Db.Conectar();
       using (vConexion.OdbcConn)
       {
@@ -110,6 +110,7 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal(11, gStock.GetSaldoStockFisicoMesResumido("K4E", "K4A", F(4, 15), vConexion, Db.Llamada("K4"), out vPermiso));
         Assert.Equal(12, gStock.GetSaldoStockFisicoMesResumido("K4E", "K4A", F(6, 30), vConexion, Db.Llamada("K4"), out vPermiso));
         Assert.Equal(2, gStock.GetStockFisicoMesResumido_tipoSaldo(4, "K4E", "K4A", F(3, 1), F(4, 30), vConexion, Db.Llamada("K4"), out vPermiso));
+        Assert.Equal(5, gStock.GetStockFisicoMesResumido_tipoSaldo(4, "K4E", "", F(3, 1), F(4, 30), vConexion, Db.Llamada("K4"), out vPermiso));
         Assert.True(vPermiso.Item2);
       }
     }
@@ -131,6 +132,11 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal(115, gStock.GetSaldoStockValoradoMes("K5E", "K5A", "", "ME", F(4, 15), vConexion, Db.Llamada("K5"), out vPermiso));
         Assert.Equal(116, gStock.GetStockValoradoMes_TipoSaldo(1, "K5E", "K5A", "", "ME", F(3, 1), F(4, 30), vConexion, Db.Llamada("K5"), out vPermiso));
         Assert.True(vPermiso.Item2);
+        Db.Ejecutar("INSERT INTO permisos_datos (empresa, entidad, accion, valor) VALUES ('K5','CONSULTASTK','Consulta','D2')");
+        gStock.GetSaldoStockValoradoMes("K5E", "K5A", "D2", "ME", F(4, 15), vConexion, Db.Llamada("K5"), out vPermiso);
+        Assert.Equal(new Tuple<string, bool>("CONSULTASTK", false), vPermiso);
+        gStock.GetStockValoradoMes_TipoSaldo(1, "K5E", "K5A", "D2", "ME", F(3, 1), F(4, 30), vConexion, Db.Llamada("K5"), out vPermiso);
+        Assert.Equal(new Tuple<string, bool>("CONSULTASTK", false), vPermiso);
       }
     }
 
@@ -159,7 +165,7 @@ namespace DALDataObjectEspecificos.Tests
     public void StockFisicoSaldo_PorDepositoPartidaYArticulo()
     {
       Limpiar("'K7E','K7F'", 3700, "K7");
-      Db.Ejecutar("INSERT INTO stockfisico (estado, articulo, deposito, puntero, existencia, fexistenci) VALUES ('K7E','K7A','D1',3701,5,'2024-03-31'), ('K7E','K7A','D2',3702,7,'2024-05-31')",
+      Db.Ejecutar("INSERT INTO stockfisico (estado, articulo, deposito, puntero, existencia, fexistenci) VALUES ('K7E','K7A','D1',3701,5,'2024-03-31'), ('K7E','K7A','D2',3702,7,'2024-05-31'), ('K7F','K7A','D1',NULL,2,'2024-03-31')",
         gMeses + "(3702,'2024-03-01',4,4,0,0,'2024-03-10'), (3702,'2024-04-01',9,6,1,0,'2024-04-20')",
         gMovimientos + "('K7E','K7A','D2','','2024-04-20','F','A',3,0,0,0,'',0,0), ('K7E','K7A','D1','P2','2024-04-05','F','A',4,0,0,0,'',0,0),"
         + " ('K7E','K7A','D1','P2','2024-04-25','F','B',1,0,0,0,'',0,0)",
@@ -192,6 +198,22 @@ namespace DALDataObjectEspecificos.Tests
         Assert.Equal("Lote dos", vPartida2.DescripcionPartida);
         Assert.Equal(new DateTime(2025, 2, 28), vPartida2.VtoPartida);
         Assert.True(vPermiso.Item2);
+        vStock = gStock.GetDatoStockFisicoSaldo(true, 0, "", "K7A", null, "", null, F(4, 15), new DatoStockFisicoSaldoProyeccion() { Estado = true, Articulo = true, Deposito = true }, vConexion, Db.Llamada("K7"), out vPermiso);
+        Assert.Equal(7m, vStock[new DepositoPartidaArticulo("D1", null, "K7A")].Saldo);
+        Db.Ejecutar("INSERT INTO permisos_datos (empresa, entidad, accion, valor) VALUES ('K7','CONSULTASTK','Consulta','D2'), ('K7','ARTICULO','Consulta','K7Z'), ('K7','ESTASTK','Consulta','K7G')");
+        vStock = gStock.GetDatoStockFisicoSaldo(true, 0, "K7E", "K7A", new List<ListaDepositos>() { new ListaDepositos() { Nombre = "D1" }, new ListaDepositos() { Nombre = "D2" } },
+          "", null, F(4, 15), vProyeccion, vConexion, Db.Llamada("K7"), out vPermiso);
+        Assert.Empty(vStock);
+        Assert.False(vPermiso.Item2);
+        Func<string, string, string, Tuple<string, bool>> vPartidas = (pEstado, pDeposito, pArticulo) =>
+        {
+          gStock.GetDatoStockFisicoSaldoPartidas(false, 0, new DatosPartida() { Estado = pEstado, Depositos = new[] { pDeposito, "D1" }, Articulos = new CollectionArticulos() { pArticulo, "K7A" } },
+            null, F(4, 15), vProyeccion, vConexion, Db.Llamada("K7"), out Tuple<string, bool> vRegla);
+          return vRegla;
+        };
+        Assert.Equal(new Tuple<string, bool>("CONSULTASTK", false), vPartidas("K7E-K7F", "D2", "K7A"));
+        Assert.Equal(new Tuple<string, bool>("ARTICULO", false), vPartidas("K7E", "D1", "K7Z"));
+        Assert.Equal(new Tuple<string, bool>("ESTASTK", false), vPartidas("K7G-K7E", "D1", "K7A"));
       }
     }
 
