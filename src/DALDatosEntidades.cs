@@ -580,7 +580,7 @@ namespace DALDataObjectEspecificos
 
             //( (fvto>='2012-10-05' and fvto<='2012-10-06' ) OR fvto is null )
 
-            OdbcCommand comRead = new OdbcCommand(sQry + sWhere, pOdbcConn.OdbcConn);
+            using OdbcCommand comRead = new OdbcCommand(sQry + sWhere, pOdbcConn.OdbcConn);
 
             OdbcParameter paramFechaDesde = new OdbcParameter("@fechad", OdbcType.Date);
             paramFechaDesde.Value = pFechaDesde;
@@ -590,7 +590,7 @@ namespace DALDataObjectEspecificos
             paramFechaHasta.Value = pFechaHasta;
             comRead.Parameters.Add(paramFechaHasta);
 
-            OdbcDataReader odbcReader = comRead.ExecuteReader();
+            using OdbcDataReader odbcReader = comRead.ExecuteReader();
             
             double dAltaMN = 0;
             double dBajaMN = 0;
@@ -656,6 +656,7 @@ namespace DALDataObjectEspecificos
         private String GetCampoLike(String pValorStr, out OperadoresLogicos pOperador)
         {
             pOperador = OperadoresLogicos.OPERADOR_EQUAL;
+            if (String.IsNullOrEmpty(pValorStr)) return pValorStr;
 
             if ((pValorStr[0] == '%') && (pValorStr[pValorStr.Length - 1] == '%'))
             {
@@ -1262,7 +1263,7 @@ namespace DALDataObjectEspecificos
             OperadoresLogicos op;
             pValorCampo = GetCampoLike(pValorCampo, out op);
             UtilQuery.ParamValue value = new UtilQuery.ParamValue() { Name = pNombreCampo, StrValue = pValorCampo, Tipo = typeof(String), Value = pValorCampo, Operador = op };
-            pWhere = utilQuerys.ConcatParameterWithAnd(pTabla, value, new UtilQuery.ParamValue());
+            pWhere = utilQuerys.ConcatParameterWithAnd(pTabla, value, new UtilQuery.ParamValue(), true);
             if (String.IsNullOrEmpty(pWhere)) return "";
             return " WHERE " + pWhere;
         }
@@ -1906,7 +1907,7 @@ namespace DALDataObjectEspecificos
                 }
             }
 
-            System.Drawing.Image image = System.Drawing.Image.FromFile(rutaImagen);
+            using (System.Drawing.Image image = System.Drawing.Image.FromFile(rutaImagen))
             using (var stream = new System.IO.MemoryStream())
             {
                 image.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -1937,7 +1938,7 @@ namespace DALDataObjectEspecificos
                         }
                     }
 
-                    System.Drawing.Image image2 = System.Drawing.Image.FromFile(rutaImagen2);
+                    using (System.Drawing.Image image2 = System.Drawing.Image.FromFile(rutaImagen2))
                     using (var stream = new System.IO.MemoryStream())
                     {
                         image2.Save(stream, System.Drawing.Imaging.ImageFormat.Jpeg);
@@ -1981,7 +1982,7 @@ namespace DALDataObjectEspecificos
                 Moneda = (String)pReader["Moneda"]
             };
 
-            decimal? pPrecio = (Nullable<decimal>)pReader["PrecioAct"];
+            decimal? pPrecio = (pReader["PrecioAct"] == System.DBNull.Value) ? null : (Nullable<decimal>)pReader["PrecioAct"];
             datoArtPrecio.Precio = pPrecio == null ? 0 : (float)pPrecio;
 
             datoArtPrecio.Unidad = (String)pReader["Unidad"];

@@ -327,6 +327,8 @@ namespace DALDataObjectEspecificos
                 }
                 catch (Exception)
                 {
+                    l_reader.Dispose();
+                    l_command.Dispose();
                     throw new Exception("El ultimo tipo de cambio para la moneda " + pMoneda + " no esta cargado correctamente, por favor verifique");
                 }
             }
@@ -363,6 +365,8 @@ namespace DALDataObjectEspecificos
                 }
                 catch (Exception)
                 {
+                    l_reader.Dispose();
+                    l_command.Dispose();
                     throw new Exception("El ultimo tipo de cambio para la moneda " + pMoneda + " no esta cargado correctamente, por favor verifique");
                 }
             }
@@ -408,6 +412,10 @@ namespace DALDataObjectEspecificos
             {
                 pPermiso = new Tuple<string, bool>("ARTICULO", false);
             }
+            else if (!gComponenteValidacion.ValidarPermisoDato(pDatosLlamada, "LISTAPRE", "Consulta", pLista, pConnectionClass.TipoBaseDatos, pConnectionClass.ConnectionStringSistemaSeven, pConnectionClass.ContextoSevenSistema))
+            {
+                pPermiso = new Tuple<string, bool>("LISTAPRE", false);
+            }
             if (!pPermiso.Item2)
             {
                 return l_retorno;
@@ -420,8 +428,9 @@ namespace DALDataObjectEspecificos
             string l_aux = m_utilQuery.ConcatParameterWithAnd(l_tabla, param1, param2, false);
             l_query += l_aux;
             l_query += " ORDER BY fecha";
-            l_command = new OdbcCommand(l_query, pConnectionClass.OdbcConn);
-            OdbcDataReader l_reader = l_command.ExecuteReader();
+            // Own command: ObtenerTipoCambio, called in the loop, replaces the l_command field.
+            using OdbcCommand l_command = new OdbcCommand(l_query, pConnectionClass.OdbcConn);
+            using OdbcDataReader l_reader = l_command.ExecuteReader();
 
             while (l_reader.Read())
             {

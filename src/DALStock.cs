@@ -658,6 +658,8 @@ namespace DALDataObjectEspecificos
                     if (lUltMov > lUltimaFecha)
                         lUltimaFecha = lUltMov;
                 }
+                else
+                    lUltMov = DateTime.MinValue;
 
                 if (lUltMov <= pFecha)
                 {

@@ -164,14 +164,16 @@ namespace DALDataObjectEspecificos.Tests
     {
       Db.Ejecutar("DELETE FROM articulo_precio WHERE articulo LIKE 'E15%'", "DELETE FROM articulos WHERE articulo LIKE 'E15%'",
         "DELETE FROM lista_precios WHERE lista LIKE 'E15%'",
-        "INSERT INTO articulo_precio VALUES ('E15A','E15L1','US','UN','S','2024-01-01',10.56,9.44),('E15A','E15L2','US','UN','S',NULL,20,18),"
+        "INSERT INTO articulo_precio VALUES ('E15A','E15L1','US','UN','S','2024-01-01',10.56,9.44),('E15A','E15L2','US','UN','S',NULL,NULL,18),"
         + "('E15B','E15L1','US','UN','S','2024-01-01',30,25)",
         "INSERT INTO lista_precios VALUES ('E15L1',1)",
         "INSERT INTO articulos (articulo, nombre, lista) VALUES ('E15H','Hijo','E15A')");
 
       List<DatoArticuloPrecio> vPrecios = gDal.GetArticulosPrecio01(new DatoArticuloPrecio() { Articulo = "E15A" }, gConn);
       Assert.Equal(new[] { "E15L1", "E15L2" }, vPrecios.Select(p => p.Lista.Trim()).OrderBy(l => l));
-      Assert.Equal(DateTime.Today, vPrecios.Single(p => p.Lista.Trim() == "E15L2").Fecha);
+      // E15L2 has neither date nor current price
+      DatoArticuloPrecio vSinPrecio = vPrecios.Single(p => p.Lista.Trim() == "E15L2");
+      Assert.Equal((DateTime.Today, 0f), (vSinPrecio.Fecha, vSinPrecio.Precio));
       Assert.Equal(10.56f, gDal.GetArticulosPrecio01(new DatoArticuloPrecio() { Articulo = "E15A", Lista = "E15L1" }, gConn).Single().Precio);
 
       // E15H has no prices: those of its parent article come, rounded to the list's decimals

@@ -96,6 +96,8 @@ namespace DALDataObjectEspecificos.Tests
         "DELETE FROM articulos_unids WHERE articulo LIKE 'LPP%'",
         "INSERT INTO articulos_unids VALUES ('LPPB',2,'CAJ',12,0)",
         "INSERT INTO articulo_precio VALUES ('LPPA','LPP','LPU','KG','S','2024-03-01',10,8)",
+        "DELETE FROM lprefcha WHERE articulo LIKE 'LPP%'",
+        "INSERT INTO lprefcha VALUES ('LPPA','LPP','LPU','2024-03-01',10)",
         "INSERT INTO permisos_datos VALUES ('LPP1','ARTICULO','Consulta','LPPB')",
         "INSERT INTO permisos_datos VALUES ('LPP2','LISTAPRE','Consulta','LPP')");
       var vConn = Db.Conectar();
@@ -105,6 +107,8 @@ namespace DALDataObjectEspecificos.Tests
       Assert.Equal(Tuple.Create("ARTICULO", false), vPermiso);
       Assert.Single(gLista.ObtenerPrecioListaArticulo(vArticulos, "LPP", false, vConn, Db.Llamada("LPP3"), out vPermiso));
       Assert.Equal("", gLista.ObtenerMonedaArticuloListaPrecio("LPPA", "LPP", vConn, Db.Llamada("LPP2"), out vPermiso));
+      Assert.Equal(Tuple.Create("LISTAPRE", false), vPermiso);
+      Assert.Empty(gLista.ObtenerPreciosArticulo("LPPA", "LPP", "LPU", DateTime.Today, vConn, Db.Llamada("LPP2"), out vPermiso));
       Assert.Equal(Tuple.Create("LISTAPRE", false), vPermiso);
       Assert.Equal(1, gLista.ObtenerFactorConversionUnidad("LPPB", "CAJ", vConn, Db.Llamada("LPP1"), out vPermiso));
       Assert.False(vPermiso.Item2);
