@@ -23,7 +23,7 @@ namespace DALDataObjectEspecificos
         {
             DALDatosEntidades gLDatosEntidades = new DALDatosEntidades(pConnectionClass.TipoBaseDatos);
 
-            OdbcCommand lConsulta = new OdbcCommand();
+            using OdbcCommand lConsulta = new OdbcCommand();
             lConsulta.Connection = pConnectionClass.OdbcConn;
 
             string lTabla_cab_bolepro = "cab_bolepro";
@@ -151,11 +151,11 @@ namespace DALDataObjectEspecificos
                 lQuerySelect = lQuerySelect + " WHERE " + lWhereCon;
 
             // The loop below groups rows by client and ticket, so they must come in that order.
-            lConsulta.CommandText = lQuerySelect + " ORDER BY " + lTabla_cab_bolepro + ".cliente, " + lTabla_cab_bolepro + ".boleta";
+            lConsulta.CommandText = lQuerySelect + " ORDER BY " + lTabla_cab_bolepro + ".cliente, " + lTabla_cab_bolepro + ".boleta, " + lTabla_cab_bolepro + ".fecha";
 
             // The reader stays open while GetCodigo and the attribute lookups run on the same
             // connection for each new ticket and client.
-            OdbcDataReader lLector = lConsulta.ExecuteReader();
+            using OdbcDataReader lLector = lConsulta.ExecuteReader();
             string lClienteActual = "";
             string lClienteOrigen = "";
             double lBoletaAux = 0;
@@ -182,9 +182,10 @@ namespace DALDataObjectEspecificos
                 lBoletaActual = Convert.ToDouble(lLector["boleta"]);
 
                 // Grouping relies on all rows of one ticket, and of one client, arriving next to
-                // each other. Any change in the ticket number closes the current ticket and opens
-                // a new one.
-                if (lBoletaActual != lBoletaAux)
+                // each other. A ticket is its client, number and date: any change in them closes
+                // the current ticket and opens a new one.
+                if (lBoleta == null || lBoletaActual != lBoletaAux || !string.Equals(lLector["cliente"].ToString().Trim(), lClienteOrigen)
+                    || lBoleta.Fecha != Util.GetDateTime(lLector, "fecha"))
                 {
                     // The ticket is closed before the client check below. That way a ticket that
                     // ends together with its client is still added to that client's list, before

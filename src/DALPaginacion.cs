@@ -73,9 +73,11 @@ namespace DALDataObjectEspecificos
         /// <param name="pEntidadPaginar"></param>
         /// <param name="dato"></param>
         /// <returns></returns>
-        private bool ValidarPermisoSobreDato(DatosLlamada pDatosLlamada, EntidadPaginar pEntidadPaginar, object dato, ConnectionClass pConnectionClass)
+        private bool ValidarPermisoSobreDato(DatosLlamada pDatosLlamada, EntidadPaginar pEntidadPaginar, object dato, ConnectionClass pConnectionClass, string pConnectionString)
         {
-            Utils.ComponenteValidacion cv = Utils.ComponenteValidacion.GetInstance(pConnectionClass.TipoBaseDatos);
+            //Sin ConnectionClass, la base del sistema es la de pConnectionString, como en new ConnectionClass(string)
+            DALDataObject.TipoBD tipoBD = pConnectionClass == null ? BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos;
+            Utils.ComponenteValidacion cv = Utils.ComponenteValidacion.GetInstance(tipoBD);
             string constanteEntidad = GetEntidadConstanteFromEntidadPaginar(pEntidadPaginar);
             bool validarPermisoSobreDato = true;
 
@@ -83,7 +85,7 @@ namespace DALDataObjectEspecificos
             if (!String.IsNullOrEmpty(constanteEntidad))
             {
                 validarPermisoSobreDato = cv.ValidarPermisoDato(pDatosLlamada, constanteEntidad, "Consulta", dato.ToString(),
-                                                                pConnectionClass.TipoBaseDatos, pConnectionClass.ConnectionStringSistemaSeven, pConnectionClass.ContextoSevenSistema);
+                                                                tipoBD, pConnectionClass == null ? pConnectionString : pConnectionClass.ConnectionStringSistemaSeven, pConnectionClass?.ContextoSevenSistema);
             }
 
             return validarPermisoSobreDato;
@@ -115,7 +117,6 @@ namespace DALDataObjectEspecificos
             }
             else
             {
-                DALDatosEntidades dalDatosEntidad = new DALDatosEntidades(pConnectionClass.TipoBaseDatos);
                 BufferPSIG bufferPSIG = BufferPSIG.Instance(pLocal, true);
                 DALDataObject.TipoBD tipoBD = DALDataObject.TipoBD.Sqlserver;
                 if (pConnectionClass == null)
@@ -126,6 +127,7 @@ namespace DALDataObjectEspecificos
                 {
                     tipoBD = bufferPSIG.GetTipoBD(pConnectionClass, pEmpresa, false);
                 }
+                DALDatosEntidades dalDatosEntidad = new DALDatosEntidades(tipoBD);
 
                 dbDataObject = dalDatosEntidad.GetDBDataObjectFromEntidadPaginar(pEntidadPaginar, tipoBD);
             }
@@ -183,7 +185,7 @@ namespace DALDataObjectEspecificos
 
         private List<string> GetListObject_DbFieldFromDataReader(EntidadPaginar pEntidadPaginar, System.Data.Common.DbDataReader pReader, List<string> pProyeccion, List<DbFieldBase> pListaBase, ConnectionClass pConnectionClass, DatosLlamada pDatosLlamada, string pConnectionString)
         {
-            DALDatosEntidades dalDatosEntidad = new DALDatosEntidades(pConnectionClass.TipoBaseDatos);
+            DALDatosEntidades dalDatosEntidad = new DALDatosEntidades(pConnectionClass == null ? BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos);
             DALDataObject.DBDataObject dbDataObject = dalDatosEntidad.GetDataObjectFromDataReader(pEntidadPaginar, pReader, pConnectionClass, pConnectionString, pDatosLlamada.EsLocalLlamada);
 
             List<string> listaObj = new List<string>();
@@ -192,7 +194,7 @@ namespace DALDataObjectEspecificos
             List<string> listaPK = (List<string>)dbDataObject.GetType().InvokeMember("PK", System.Reflection.BindingFlags.GetField, null, dbDataObject, null);
             DALDataObject.CCustomField campo = dbDataObject.Properties.Find(prop => { return string.Equals(prop.FieldName.ToLowerInvariant(), listaPK[0]); });
             //Se valida informacion, Validar permisos con campo:
-            if (ValidarPermisoSobreDato(pDatosLlamada, pEntidadPaginar, campo.StrValue, pConnectionClass))
+            if (ValidarPermisoSobreDato(pDatosLlamada, pEntidadPaginar, campo.StrValue, pConnectionClass, pConnectionString))
             {
                 listaObj = GetDbFieldFromDataObject(pEntidadPaginar, dbDataObject, pProyeccion, pListaBase);
             }
@@ -628,7 +630,7 @@ namespace DALDataObjectEspecificos
                 string tableName = pPagingEntity.TableName;
                 DALDataObject.DBDataObject dbDataObj1 = null;
                 DALDataObject.DBDataObject dbDataObj2 = null;
-                DALDatosEntidades dalDataEntidad = new DALDatosEntidades(pConnectionClass.TipoBaseDatos);
+                DALDatosEntidades dalDataEntidad = new DALDatosEntidades(pConnectionClass == null ? BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos);
                 if (pPagingEntity.Complejo)
                 {
                     tableName = GetJoinCondition(pPagingEntity, pDatosLlamada.EsLocalLlamada);
@@ -730,10 +732,15 @@ namespace DALDataObjectEspecificos
                 //El campo es siempre numero
                 retorno.Campos = new List<DbFieldBase> { new DbFieldBase { Nombre = "numero" } };
                 retorno.Valores = new List<string[]>();
-                for (int i = 0; (numInicial <= 31) && ((i < pCantidad)); numInicial++, i++)
+                //Con cantidad negativa se recorren los dias anteriores, y se devuelven en orden ascendente
+                for (int i = 0; (numInicial <= 31) && (numInicial >= 1) && ((i < Math.Abs(pCantidad))); numInicial += Math.Sign(pCantidad), i++)
                 {
                     List<string> tupla = new List<string> { numInicial.ToString() };
                     retorno.Valores.Add(tupla.ToArray());
+                }
+                if (pCantidad < 0)
+                {
+                    retorno.Valores.Reverse();
                 }
             }
 
@@ -778,7 +785,7 @@ namespace DALDataObjectEspecificos
             selectClause = selectClause + " FROM " + tableName;
 
             string whereAnteriorCadena = "";
-            string orderByAnteriorCadena = "";
+            string orderByAnteriorCadena = " ORDER BY " + GetOrderBy(pPagingEntity, new List<DbField>(), false, false, dbDataObj1, dbDataObj2);
 
             //que se puede negativizar
             if (pCantidad < 0)
@@ -862,7 +869,10 @@ namespace DALDataObjectEspecificos
                         listaArrayValores.Add(tupla.ToArray());
                     }
                 }
-                i++;
+                if (tupla.Count() > 0)
+                {
+                    i++;
+                }
             }
 
 

@@ -47,9 +47,8 @@ namespace DALDataObjectEspecificos
       EntidadPaginar pEntidadPaginar, ConnectionUtils.ConnectionClass pConnectionClass, string pConnectionString, string pEmpresa, Boolean pEsLocal)
     {
       string vResultado = "";
-      DALDatosEntidades vDALDatosEntidades = new DALDatosEntidades(pConnectionClass.TipoBaseDatos);
-
       ConnectionUtils.BufferPSIG vBufferPSIG = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true);
+      DALDatosEntidades vDALDatosEntidades = new DALDatosEntidades(pConnectionClass == null ? vBufferPSIG.GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos);
 
       DBDataObject vDBDataObject;
       // Without a connection class the database type comes from the diagnostics connection string.
@@ -80,13 +79,13 @@ namespace DALDataObjectEspecificos
     public List<string> ODBCDataSources()
     {
       List<string> vLista = new List<string>();
-      Microsoft.Win32.RegistryKey vKeySoftware = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software");
+      using Microsoft.Win32.RegistryKey vKeySoftware = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software");
       if (vKeySoftware != null)
       {
-        Microsoft.Win32.RegistryKey vKeyODBC = vKeySoftware.OpenSubKey("ODBC");
+        using Microsoft.Win32.RegistryKey vKeyODBC = vKeySoftware.OpenSubKey("ODBC");
         if (vKeyODBC != null)
         {
-          Microsoft.Win32.RegistryKey vKeyODBC_INI = vKeyODBC.OpenSubKey("ODBC.INI");
+          using Microsoft.Win32.RegistryKey vKeyODBC_INI = vKeyODBC.OpenSubKey("ODBC.INI");
           if (vKeyODBC_INI != null)
           {
             Microsoft.Win32.RegistryKey vKey = vKeyODBC_INI.OpenSubKey("ODBC Data Sources");

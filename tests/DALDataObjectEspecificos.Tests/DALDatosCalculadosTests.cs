@@ -38,6 +38,10 @@ namespace DALDataObjectEspecificos.Tests
     public void C1_HorasYBoletasPorCliente()
     {
       CargarBoletas("DC1");
+      // A ticket is client, number and date: DC1B's 902 follows DC1A's 902, and DC1A has a 901 on two dates.
+      Db.Ejecutar("INSERT INTO cab_bolepro VALUES ('DC1B',902,'2024-05-03','FAC','Ante 5','DC1E','Sol 5'), ('DC1A',901,'2024-05-06','FAC','Ante 6','DC1E','Sol 6')",
+        "INSERT INTO lin_bolepro VALUES ('DC1B',902,'2024-05-03','DC1T',20,'',1,'Tarea 6','OK',800,820,'DC1B','2024-05-03',902),"
+          + " ('DC1A',901,'2024-05-06','DC1T',60,'',1,'Tarea 7','OK',800,900,'DC1A','2024-05-06',901)");
       // Tickets are stored with the clients alternating; the lines of a ticket come in no set order.
       var vLista = Boletas("DC1", new RangoDateTime(), "", new List<string>(), new List<string>(), 0, false);
       foreach (var vBoleta in vLista.SelectMany(c => c.Boletas))
@@ -48,13 +52,13 @@ namespace DALDataObjectEspecificos.Tests
       var vA = vLista[0];
       Assert.Equal(new[] { "Cliente A", "DC1K", "Contrato K", "Producto" }, new[] { vA.Cliente.Nombre, vA.Cliente.Contrato, vA.Cliente.NombreContrato, vA.Cliente.Producto });
       Assert.Equal(20, vA.Cliente.HorasContratadas);
-      Assert.Equal(new[] { 901.0, 902.0 }, vA.Boletas.Select(b => b.NumBoleta));
-      Assert.Equal(new[] { "02:15", "00:30" }, vA.Boletas.Select(b => b.TotalHorasBoleta));
+      Assert.Equal(new[] { 901.0, 901.0, 902.0 }, vA.Boletas.Select(b => b.NumBoleta));
+      Assert.Equal(new[] { "02:15", "01:00", "00:30" }, vA.Boletas.Select(b => b.TotalHorasBoleta));
       Assert.Equal(new[] { "01:30", "00:45" }, vA.Boletas[0].Lineas.Select(l => l.Horas));
       Assert.Equal(new[] { "Encargado", "Tecnico", "01:00" }, new[] { vA.Boletas[0].NombreEncargado, vA.Boletas[0].Lineas[0].NombreTecnico, vA.Boletas[0].Lineas[0].HorasDigitadas });
-      Assert.Equal(new[] { 903.0 }, vLista[1].Boletas.Select(b => b.NumBoleta));
-      Assert.Equal(new[] { 1, 2 }, vLista[1].Boletas[0].Lineas.Select(l => l.NumLinea));
-      Assert.Equal("01:15", vLista[1].Boletas[0].TotalHorasBoleta);
+      Assert.Equal(new[] { 902.0, 903.0 }, vLista[1].Boletas.Select(b => b.NumBoleta));
+      Assert.Equal(new[] { 1, 2 }, vLista[1].Boletas[1].Lineas.Select(l => l.NumLinea));
+      Assert.Equal(new[] { "00:20", "01:15" }, vLista[1].Boletas.Select(b => b.TotalHorasBoleta));
     }
 
     [Fact]

@@ -60,6 +60,20 @@ namespace DALDataObjectEspecificos.Tests
     }
 
     [Fact]
+    public void PaginacionEntidad_SinConnectionClassLeeConLaCadena()
+    {
+      Db.Ejecutar("DELETE FROM familias WHERE familia LIKE 'PN%'",
+        "DELETE FROM permisos_datos WHERE empresa = 'PN1'",
+        "INSERT INTO familias (familia, nombre) VALUES ('PNF01','Uno'),('PNF02','Dos'),('PNF03','Tres'),('PNX01','Fuera')",
+        "INSERT INTO permisos_datos (empresa, entidad, accion, valor) VALUES ('PN1','FAMILIAS','Consulta','PNF02')");
+      DALPaginacion vDal = new DALPaginacion();
+      PagingEntity vEntidad = vDal.GetPagingEntity(EntidadPaginar.Familia, null, Db.Cadena, "PN1", true);
+      PagingResult vPagina = vDal.PaginacionEntidad(vEntidad, new List<DbField>(), 5, new List<string>() { "familia" },
+        new List<DbField>() { Campo("familia", "PNF", OperadoresLogicos.like) }, null, Db.Llamada("PN1"), Db.Cadena);
+      Assert.Equal(new[] { "PNF01", "PNF03" }, Columna(vPagina, 0));
+    }
+
+    [Fact]
     public void PaginacionEntidad_ClaveDobleYCampoNoClaveGuardanOrdenYFiltro()
     {
       Db.Ejecutar("DELETE FROM articulo_precio WHERE articulo LIKE 'PK%'",
@@ -116,6 +130,9 @@ namespace DALDataObjectEspecificos.Tests
       PagingResult vDias = vDal.PaginacionEntidad(vDia, new List<DbField>() { Campo("numero", "29", OperadoresLogicos.Mayor) }, 5,
         null, null, vConexion, Db.Llamada("PD1"), Db.Cadena);
       Assert.Equal(new[] { "29", "30", "31" }, Columna(vDias, 0));
+      PagingResult vAnteriores = vDal.PaginacionEntidad(vDia, new List<DbField>() { Campo("numero", "3", OperadoresLogicos.OPERADOR_LESS_THAN) }, -5,
+        null, null, vConexion, Db.Llamada("PD1"), Db.Cadena);
+      Assert.Equal(new[] { "1", "2", "3" }, Columna(vAnteriores, 0));
     }
 
     [Fact]
@@ -127,7 +144,7 @@ namespace DALDataObjectEspecificos.Tests
         "INSERT INTO articulo_precio (articulo, lista, moneda, precioact) VALUES ('PPA01','PPL','USD',10),('PPA02','PPL','USD',20),"
           + "('PPA03','PPL','USD',30),('PPA04','PPL','USD',40),('PPA05','PPL','USD',50),('PPX01','PPL','USD',60),"
           + "('PPB01','PPM','USD',1),('PPB02','PPN','USD',2),('PPB03','PPL','USD',3)",
-        "INSERT INTO monedas (moneda) VALUES ('PVM1'),('PVM2'),('PVM3'),('PVM4'),('PVM5')");
+        "INSERT INTO monedas (moneda) VALUES ('PVM4'),('PVM2'),('PVM5'),('PVM1'),('PVM3')");
       ConnectionClass vConexion = Db.Conectar();
       DatosLlamada vLlamada = Db.Llamada("PP1");
       DALPaginacion vDal = new DALPaginacion();
@@ -137,15 +154,17 @@ namespace DALDataObjectEspecificos.Tests
 
       List<PagingResult> vPaginas = Enumerable.Range(1, 3)
         .Select(p => vDal.PaginacionEntidadPagina(vEntidad, p, 2, vProyeccion, vFiltros, vConexion, vLlamada, Db.Cadena)).ToList();
-      // The query has no ORDER BY: pages follow the engine's order, so only their split is checked.
+      // Pages follow the key (lista), which these rows share, so only their split is checked.
       Assert.Equal(new[] { 2, 2, 1 }, vPaginas.Select(p => p.Valores.Count));
       Assert.Equal(new[] { "PPA01", "PPA02", "PPA03", "PPA04", "PPA05" }, vPaginas.SelectMany(p => Columna(p, 0)).OrderBy(a => a));
       string[] vFila = vPaginas[1].Valores[0];
       Assert.Equal(int.Parse(vFila[0].Substring(3)) * 10.0, double.Parse(vFila[1], CultureInfo.InvariantCulture));
       Assert.Equal("2", vFila[2]);
 
-      // A negative count reads backward: page 1 holds the last keys, in descending order.
+      // Pages follow the key; a negative count reads backward: page 1 holds the last keys, in descending order.
       PagingEntity vMonedas = vDal.GetPagingEntity(EntidadPaginar.Moneda, vConexion, Db.Cadena, "PP1", true);
+      Assert.Equal(new[] { "PVM3", "PVM4" }, Columna(vDal.PaginacionEntidadPagina(vMonedas, 2, 2, new List<string>() { "moneda" },
+        new List<DbField>() { Campo("moneda", "PVM", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena), 0));
       PagingResult vUltimas = vDal.PaginacionEntidadPagina(vMonedas, 1, -2, new List<string>() { "moneda" },
         new List<DbField>() { Campo("moneda", "PVM", OperadoresLogicos.like) }, vConexion, vLlamada, Db.Cadena);
       Assert.Equal(new[] { "PVM5", "PVM4" }, Columna(vUltimas, 0));
