@@ -372,7 +372,7 @@ namespace DALDataObjectEspecificos
                       tablaDocs + ".rubro = " + tablaVtos + ".rubro AND " + tablaDocs + ".documento = " + tablaVtos + ".documento ";
             }
 
-            OdbcCommand cmd = new OdbcCommand();
+            using OdbcCommand cmd = new OdbcCommand();
             cmd.Connection = pConnectionClass.OdbcConn;
             ParamValue paramValue;
             if (!pMostrarCancelados)
@@ -415,7 +415,7 @@ namespace DALDataObjectEspecificos
             }
             // The loop below groups rows by code and document, so they must come in that order.
             cmd.CommandText = sql + " ORDER BY " + tablaDocs + ".codigo, " + tablaDocs + ".documento";
-            OdbcDataReader reader = cmd.ExecuteReader();
+            using OdbcDataReader reader = cmd.ExecuteReader();
             long documentoAnterior = -1;
             long documentoActual = -1;
             string codigoAnterior = "";

@@ -30,11 +30,10 @@ namespace DALDataObjectEspecificos
         #region miembros estáticos
 
         /// <summary>
-        /// Shared by all instances and never reset. The first database type resolved is reused for
-        /// every later connection and empresa, and the unsynchronised check-then-set can race
-        /// between threads.
+        /// Database type of the current call, set by GetTipoBD; one per thread.
         /// </summary>
-        private static TipoBD tipobd = TipoBD.NADA;
+        [ThreadStatic]
+        private static TipoBD tipobd;
         private static UtilDAL utilDAL = new UtilDAL();
 
         #endregion
@@ -44,15 +43,11 @@ namespace DALDataObjectEspecificos
         }
 
         /// <summary>
-        /// Resolves the database type only while it is still NADA, so later pConnectionClass,
-        /// pEmpresa and pEsLocal arguments are ignored.
+        /// Database type of pConnectionClass and pEmpresa (BufferPSIG keeps it per empresa).
         /// </summary>
         public TipoBD GetTipoBD(ConnectionClass pConnectionClass, string pEmpresa, bool pEsLocal)
         {
-            if (tipobd == TipoBD.NADA)
-            {
-                tipobd = BufferPSIG.Instance(pEsLocal, true).GetTipoBD(pConnectionClass, pEmpresa, false);
-            }
+            tipobd = BufferPSIG.Instance(pEsLocal, true).GetTipoBD(pConnectionClass, pEmpresa, false);
             return tipobd;
         }
 
@@ -558,6 +553,7 @@ namespace DALDataObjectEspecificos
                 }
                 dr.Dispose();
                 adapter.Dispose();
+                commMon.Dispose();
             }
             comm.Dispose();
 

@@ -838,8 +838,9 @@ namespace DALDataObjectEspecificos
                         {
                             myQuery = myQuery.Replace(UtilStr.FromDateTimeToString(pFechaHasta.Value),
                                 UtilStr.FromDateTimeToString(fechaParaSaldosCalculo));
-                            myQuery = myQuery.Replace(UtilStr.FromDateTimeToString(pFechaDesde.Value),
-                                UtilStr.FromDateTimeToString(fechaParaSaldosCalculo));
+                            if (pFechaDesde != null)
+                                myQuery = myQuery.Replace(UtilStr.FromDateTimeToString(pFechaDesde.Value),
+                                    UtilStr.FromDateTimeToString(fechaParaSaldosCalculo));
                         }
 
                         myCmd.Dispose();
@@ -1870,7 +1871,7 @@ namespace DALDataObjectEspecificos
                     if (!string.IsNullOrEmpty(row.Largo24.Value )){result.Add( row.Largo24.Value );}
                 }
             }
-            string myRubro = lstDBAnalisais.FirstOrDefault().Rubro.Value;
+            string myRubro = lstDBAnalisais.FirstOrDefault()?.Rubro.Value;
             return new Tuple<List<string>, string>(result,myRubro);
         }
 

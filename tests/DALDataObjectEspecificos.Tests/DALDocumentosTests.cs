@@ -26,11 +26,11 @@ namespace DALDataObjectEspecificos.Tests
         "INSERT INTO plan_de_cuentas (rubro, moneda, nombre) VALUES ('DIR', 'US', 'Deudores DI')",
         "INSERT INTO codigos (codigo, nombre) VALUES ('DIC1', 'Cliente uno'), ('DIC2', 'Cliente dos')",
         "INSERT INTO codigos_por_grupo (codigo, grupo) VALUES ('DIC1', 'DIG'), ('DIC2', 'DIG')",
-        "INSERT INTO documentos (rubro, codigo, documento, rubrolv, codigolv, documentolv, refe) VALUES ('DIR', 'DIC1', 100, 'DIR', 'DIC1', 100, 'R100'), ('DIR', 'DIC1', 101, 'DIR', 'DIC1', 101, 'R101'), ('DIR', 'DIC2', 200, 'DIR', 'DIC2', 200, 'R200')",
-        "INSERT INTO vencimientos (rubro, codigo, documento, rubrolv, codigolv, documentolv, fvto, fechaalta) VALUES ('DIR', 'DIC1', 100, 'DIR', 'DIC1', 100, '2024-06-30', '2024-06-01'), ('DIR', 'DIC1', 101, 'DIR', 'DIC1', 101, '2024-07-31', '2024-07-01'), ('DIR', 'DIC2', 200, 'DIR', 'DIC2', 200, '2024-08-31', '2024-08-01')",
-        "INSERT INTO altadoc (rubro, codigo, documento, fvto, fecha, impmn, impme, lote, asiento) VALUES ('DIR', 'DIC1', 100, '2024-06-30', '2024-06-01', 500, 50, 'L', 7), ('DIR', 'DIC1', 101, '2024-07-31', '2024-07-01', 300, 30, 'L', 8), ('DIR', 'DIC2', 200, '2024-08-31', '2024-08-01', 100, 10, 'L', 9)",
+        "INSERT INTO documentos (rubro, codigo, documento, rubrolv, codigolv, documentolv, refe) VALUES ('DIR', 'DIC1', 100, 'DIR', 'DIC1', 100, 'R100'), ('DIR', 'DIC1', 101, 'DIR', 'DIC1', 101, 'R101'), ('DIR', 'DIC2', 101, 'DIR', 'DIC2', 101, 'R200')",
+        "INSERT INTO vencimientos (rubro, codigo, documento, rubrolv, codigolv, documentolv, fvto, fechaalta) VALUES ('DIR', 'DIC1', 100, 'DIR', 'DIC1', 100, '2024-06-30', '2024-06-01'), ('DIR', 'DIC1', 101, 'DIR', 'DIC1', 101, '2024-07-31', '2024-07-01'), ('DIR', 'DIC2', 101, 'DIR', 'DIC2', 101, '2024-08-31', '2024-08-01')",
+        "INSERT INTO altadoc (rubro, codigo, documento, fvto, fecha, impmn, impme, lote, asiento) VALUES ('DIR', 'DIC1', 100, '2024-06-30', '2024-06-01', 500, 50, 'L', 7), ('DIR', 'DIC1', 101, '2024-07-31', '2024-07-01', 300, 30, 'L', 8), ('DIR', 'DIC2', 101, '2024-08-31', '2024-08-01', 100, 10, 'L', 9)",
         "INSERT INTO pagos (rubro, codigo, documento, docasig, fvtoasig, fecha, impmn, impme) VALUES ('DIR', 'DIC1', 900, 100, '2024-06-30', '2024-06-10', 200, 20), ('DIR', 'DIC1', 901, 101, '2024-07-31', '2024-07-10', 100, 10)",
-        "INSERT INTO doc_difcambio (rubro, codigo, documento, fecha, imp) VALUES ('DIR', 'DIC2', 200, '2024-08-15', 10), ('DIR', 'DIC1', 101, '2024-08-15', 5)",
+        "INSERT INTO doc_difcambio (rubro, codigo, documento, fecha, imp) VALUES ('DIR', 'DIC2', 101, '2024-08-15', 10), ('DIR', 'DIC1', 101, '2024-08-15', 5)",
         "INSERT INTO facturas_cabezal (fecha, tipodoc, numero, asiento, lote, fechaasto) VALUES ('2024-06-01', 'DIF', 77, 7, 'L', '2024-06-01')");
       var vInventarios = gDal.GetInventario("DIR", 1, "DIG", true, gDesde, false, false, Db.Conectar(), Db.Llamada("DIE"));
       Assert.Equal(new[] { "DIC1", "DIC2" }, vInventarios.Select(i => i.Codigo));
@@ -45,7 +45,9 @@ namespace DALDataObjectEspecificos.Tests
       Assert.Equal(500, vDoc.RegistroDocumento.Alta.SumaMN);
       Assert.Equal(200, vDoc.RegistroDocumento.Baja.SumaMN);
       Assert.Equal("DIF", vDoc.Transaccion.TipoDoc);
-      Assert.Equal(10, vInventarios[1].Documentos.Single().DiferenciaDeCambio);
+      // DIC2's document has DIC1's last number: it stays DIC2's own document
+      var vDoc2 = vInventarios[1].Documentos.Single();
+      Assert.Equal(("R200", (double?)10), (vDoc2.Referencia, vDoc2.DiferenciaDeCambio));
     }
 
     [Fact]

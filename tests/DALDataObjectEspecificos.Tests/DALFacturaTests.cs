@@ -18,6 +18,10 @@ namespace DALDataObjectEspecificos.Tests
     public void GetTipoBD_DaElMotorDeLaConexion()
     {
       Assert.Equal(TipoBD.PostgreSql, gDal.GetTipoBD(Db.Conectar(), "FTB", true));
+      // Another empresa on another engine gets its own type, not the first one resolved
+      var vOtra = Db.Conectar();
+      vOtra.TipoBaseDatos = TipoBD.MySql;
+      Assert.Equal(TipoBD.MySql, gDal.GetTipoBD(vOtra, "FTM", true));
     }
 
     [Fact]
