@@ -30,7 +30,7 @@ namespace DALDataObjectEspecificos
         #region miembros estáticos
 
         /// <summary>
-        /// Database type of the current call, set by GetTipoBD; one per thread.
+        /// Database type of the current call, set from GetTipoBD by each method; one per thread.
         /// </summary>
         [ThreadStatic]
         private static TipoBD tipobd;
@@ -47,8 +47,7 @@ namespace DALDataObjectEspecificos
         /// </summary>
         public TipoBD GetTipoBD(ConnectionClass pConnectionClass, string pEmpresa, bool pEsLocal)
         {
-            tipobd = BufferPSIG.Instance(pEsLocal, true).GetTipoBD(pConnectionClass, pEmpresa, false);
-            return tipobd;
+            return BufferPSIG.Instance(pEsLocal, true).GetTipoBD(pConnectionClass, pEmpresa, false);
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace DALDataObjectEspecificos
         private bool ValidarPermisoSobreDato(DatosLlamada pDatosLlamada, EntidadPaginar pEntidadPaginar, object dato, ConnectionClass pConnectionClass, string pConnectionString)
         {
             //Sin ConnectionClass, la base del sistema es la de pConnectionString, como en new ConnectionClass(string)
-            DALDataObject.TipoBD tipoBD = pConnectionClass == null ? BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos;
+            DALDataObject.TipoBD tipoBD = GetTipoBD(pConnectionClass, pConnectionString, pDatosLlamada.EsLocalLlamada);
             Utils.ComponenteValidacion cv = Utils.ComponenteValidacion.GetInstance(tipoBD);
             string constanteEntidad = GetEntidadConstanteFromEntidadPaginar(pEntidadPaginar);
             bool validarPermisoSobreDato = true;
@@ -91,6 +91,14 @@ namespace DALDataObjectEspecificos
             return validarPermisoSobreDato;
         }
 
+
+        /// <summary>
+        /// Tipo de base de la ConnectionClass, o el de pConnectionString cuando no hay ConnectionClass
+        /// </summary>
+        private DALDataObject.TipoBD GetTipoBD(ConnectionClass pConnectionClass, string pConnectionString, bool pLocal)
+        {
+            return pConnectionClass == null ? BufferPSIG.Instance(pLocal, true).GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos;
+        }
 
         #endregion
 
@@ -185,7 +193,7 @@ namespace DALDataObjectEspecificos
 
         private List<string> GetListObject_DbFieldFromDataReader(EntidadPaginar pEntidadPaginar, System.Data.Common.DbDataReader pReader, List<string> pProyeccion, List<DbFieldBase> pListaBase, ConnectionClass pConnectionClass, DatosLlamada pDatosLlamada, string pConnectionString)
         {
-            DALDatosEntidades dalDatosEntidad = new DALDatosEntidades(pConnectionClass == null ? BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos);
+            DALDatosEntidades dalDatosEntidad = new DALDatosEntidades(GetTipoBD(pConnectionClass, pConnectionString, pDatosLlamada.EsLocalLlamada));
             DALDataObject.DBDataObject dbDataObject = dalDatosEntidad.GetDataObjectFromDataReader(pEntidadPaginar, pReader, pConnectionClass, pConnectionString, pDatosLlamada.EsLocalLlamada);
 
             List<string> listaObj = new List<string>();
@@ -630,7 +638,7 @@ namespace DALDataObjectEspecificos
                 string tableName = pPagingEntity.TableName;
                 DALDataObject.DBDataObject dbDataObj1 = null;
                 DALDataObject.DBDataObject dbDataObj2 = null;
-                DALDatosEntidades dalDataEntidad = new DALDatosEntidades(pConnectionClass == null ? BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos);
+                DALDatosEntidades dalDataEntidad = new DALDatosEntidades(GetTipoBD(pConnectionClass, pConnectionString, pDatosLlamada.EsLocalLlamada));
                 if (pPagingEntity.Complejo)
                 {
                     tableName = GetJoinCondition(pPagingEntity, pDatosLlamada.EsLocalLlamada);
@@ -790,10 +798,6 @@ namespace DALDataObjectEspecificos
             //que se puede negativizar
             if (pCantidad < 0)
             {
-                if (String.IsNullOrEmpty(orderByAnteriorCadena))
-                {
-                    orderByAnteriorCadena = " ORDER BY " + GetOrderBy(pPagingEntity, new List<DbField>(), false, true, dbDataObj1, dbDataObj2);
-                }
                 orderByAnteriorCadena = orderByAnteriorCadena.Replace(",", " DESC,") + " DESC";
             }
 
