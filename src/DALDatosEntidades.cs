@@ -500,13 +500,13 @@ namespace DALDataObjectEspecificos
             return entidad;
         }
 
-        public List<DALDataObject.DBDataObject> GetDBDataObjectsFromEntidadPaginarCompleja(EntidadPaginar pEntidadPaginar, ConnectionClass pConnectionClass, bool pEsLocal)
+        public List<DALDataObject.DBDataObject> GetDBDataObjectsFromEntidadPaginarCompleja(EntidadPaginar pEntidadPaginar, ConnectionClass pConnectionClass, bool pEsLocal, String pConnectionString = null)
         {
             DALDataObject.DBDataObject entidad = null;
             List<DALDataObject.DBDataObject> entidades = new List<DALDataObject.DBDataObject>();
 
             BufferPSIG Bufferpsig = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true);
-            DALDataObject.TipoBD tipoBD = pConnectionClass.TipoBaseDatos;
+            DALDataObject.TipoBD tipoBD = pConnectionClass == null ? Bufferpsig.GetTipoBDDiagnosticos(pConnectionString) : pConnectionClass.TipoBaseDatos;
             switch (pEntidadPaginar)
             {
                 case EntidadPaginar.ARTICULOPRECIOLISTA:

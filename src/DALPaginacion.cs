@@ -643,7 +643,7 @@ namespace DALDataObjectEspecificos
                 {
                     tableName = GetJoinCondition(pPagingEntity, pDatosLlamada.EsLocalLlamada);
 
-                    List<DALDataObject.DBDataObject> dbDataObjetos = dalDataEntidad.GetDBDataObjectsFromEntidadPaginarCompleja(entidadPaginar, pConnectionClass, pDatosLlamada.EsLocalLlamada);
+                    List<DALDataObject.DBDataObject> dbDataObjetos = dalDataEntidad.GetDBDataObjectsFromEntidadPaginarCompleja(entidadPaginar, pConnectionClass, pDatosLlamada.EsLocalLlamada, pConnectionString);
                     dbDataObj1 = dbDataObjetos[0];
                     dbDataObj2 = dbDataObjetos[1];
                 }

@@ -71,6 +71,15 @@ namespace DALDataObjectEspecificos.Tests
       PagingResult vPagina = vDal.PaginacionEntidad(vEntidad, new List<DbField>(), 5, new List<string>() { "familia" },
         new List<DbField>() { Campo("familia", "PNF", OperadoresLogicos.like) }, null, Db.Llamada("PN1"), Db.Cadena);
       Assert.Equal(new[] { "PNF01", "PNF03" }, Columna(vPagina, 0));
+
+      // A complex entity (two joined tables) on the same path.
+      Db.Ejecutar("DELETE FROM articulo_proveedor WHERE proveedor LIKE 'PN%'", "DELETE FROM codigos WHERE codigo LIKE 'PN%'",
+        "INSERT INTO codigos (codigo, nombre) VALUES ('PNC1','Uno'),('PNC2','Dos')",
+        "INSERT INTO articulo_proveedor (articulo, proveedor) VALUES ('PNA1','PNC2'),('PNA2','PNC1')");
+      PagingEntity vAcuerdos = vDal.GetPagingEntity(EntidadPaginar.AcuerdoXArticuloCodigo, null, Db.Cadena, "PN1", true);
+      PagingResult vAcuerdosPagina = vDal.PaginacionEntidad(vAcuerdos, new List<DbField>(), 5, new List<string>() { "articulo", "proveedor" },
+        new List<DbField>() { Campo("proveedor", "PNC", OperadoresLogicos.like) }, null, Db.Llamada("PN1"), Db.Cadena);
+      Assert.Equal(new[] { "PNA2/PNC1", "PNA1/PNC2" }, vAcuerdosPagina.Valores.Select(v => v[0] + "/" + v[1]));
     }
 
     [Fact]
