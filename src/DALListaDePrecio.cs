@@ -311,9 +311,8 @@ namespace DALDataObjectEspecificos
             string l_query = "SELECT Tipo_cambio1.tipocambio FROM tipo_cambio Tipo_cambio1 WHERE Tipo_cambio1.moneda = ?";
             l_query += " AND Tipo_cambio1.fecha = (SELECT MAX(Tipo_cambio2.fecha) FROM tipo_cambio Tipo_cambio2 WHERE Tipo_cambio2.moneda = ? ";
             ParamValue param = new ParamValue { Name = "fecha", StrValue = DateTime.Now.ToString("yyyy-MM-dd"), Tipo = typeof(string), Value = DateTime.Now.ToString("yyyy-MM-dd"), Operador = PSIGContracts.OperadoresLogicos.IgualOMenor };
-            UtilQueries m_utilQueries = new UtilQueries();
-            string l_aux = m_utilQueries.ConcatParameterWithAnd("Tipo_cambio2", param, null, false) + ")";
-            string l_where = m_utilQueries.ConcatStrWithAnd(l_query, l_aux);
+            string l_aux = m_utilQuery.ConcatParameterWithAnd("Tipo_cambio2", param, null, false) + ")";
+            string l_where = m_utilQuery.ConcatStrWithAnd(l_query, l_aux);
             l_command = new OdbcCommand(l_where, pConnectionClass.OdbcConn);
             l_command.Parameters.AddWithValue("@moneda1", pMoneda ?? "");
             l_command.Parameters.AddWithValue("@moneda2", pMoneda ?? "");
@@ -349,9 +348,8 @@ namespace DALDataObjectEspecificos
             string l_query = "SELECT Tipo_cambio1.tipocambio FROM tipo_cambio Tipo_cambio1 WHERE Tipo_cambio1.moneda = ?";
             l_query += " AND Tipo_cambio1.fecha = (SELECT MAX(Tipo_cambio2.fecha) FROM tipo_cambio Tipo_cambio2 WHERE Tipo_cambio2.moneda = ? ";
             ParamValue param = new ParamValue { Name = "fecha", StrValue = pFecha.ToString("yyyy-MM-dd"), Tipo = typeof(string), Value = pFecha.ToString("yyyy-MM-dd"), Operador = PSIGContracts.OperadoresLogicos.IgualOMenor };
-            UtilQueries m_utilQueries = new UtilQueries();
-            string l_aux = m_utilQueries.ConcatParameterWithAnd("Tipo_cambio2", param, null, false) + ")";
-            string l_where = m_utilQueries.ConcatStrWithAnd(l_query, l_aux);
+            string l_aux = m_utilQuery.ConcatParameterWithAnd("Tipo_cambio2", param, null, false) + ")";
+            string l_where = m_utilQuery.ConcatStrWithAnd(l_query, l_aux);
             l_command = new OdbcCommand(l_where, pConnectionClass.OdbcConn);
             l_command.Parameters.AddWithValue("@moneda1", pMoneda ?? "");
             l_command.Parameters.AddWithValue("@moneda2", pMoneda ?? "");

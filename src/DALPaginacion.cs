@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Data.Odbc;
 using System.Linq;
 using PSIGContracts;
@@ -164,7 +163,7 @@ namespace DALDataObjectEspecificos
             bool crearListaBase = false;
             if (pListaBase.Count == 0)
             {
-                crearListaBase = true;// si pDbFields esta vacio lo llenamos con la info del dbo
+                crearListaBase = true;// si pListaBase esta vacia la llenamos con la info del dbo
             }
 
             if (((pProyeccion == null) || (pProyeccion.Count == 0)))
@@ -300,7 +299,6 @@ namespace DALDataObjectEspecificos
         private string GetJoinCondition(PagingEntity pPagingEntity, bool pLocal)
         {
             string condition = "";
-            UtilQuery.UtilQueries utilQuery = new UtilQuery.UtilQueries();
 
             string tableName = pPagingEntity.TableName;
 
@@ -314,7 +312,6 @@ namespace DALDataObjectEspecificos
         {
             string tableName = pPagingEntity.TableName;
             UtilQuery.UtilQueries utilQuery = new UtilQuery.UtilQueries();
-            UtilDalDataObjectEspecificos util = UtilDalDataObjectEspecificos.Instance;
             //Preguntar si ordena por campo no pk
             DbField ParamCampoNoPK = null;
             //hasta p1 los pk
@@ -622,8 +619,6 @@ namespace DALDataObjectEspecificos
             EntidadPaginar entidadPaginar = GetEntidadPaginarFromStringTabla(pPagingEntity.TableName);
             if (entidadPaginar != EntidadPaginar.dia)
             {
-                UtilQuery.UtilQueries utilQuery = new UtilQuery.UtilQueries();
-
                 bool OrdenaPorCampoNoPK = false;
                 foreach (DbField param in pParamPagingFields)
                 {
@@ -681,7 +676,7 @@ namespace DALDataObjectEspecificos
                 
                 selectClause += whereAnteriorCadena;
                 //Ahora creo la consulta final y le agrego comando.
-                List<DbFieldBase> pListaBase = new List<DbFieldBase>();
+                List<DbFieldBase> listaBase = new List<DbFieldBase>();
                 List<string[]> listaArrayValores = new List<string[]>();
                 int i = 0;
                 System.Data.Common.DbDataReader resultado;
@@ -699,8 +694,8 @@ namespace DALDataObjectEspecificos
 
                 while (resultado.Read() && (i < Math.Abs(pCantidad)))
                 {
-                    List<string> tupla = GetListObject_DbFieldFromDataReader(entidadPaginar, resultado, pProyeccion, pListaBase, pConnectionClass, pDatosLlamada, pConnectionString);
-                    //Si la tupla es vacï¿½a no lo agrego
+                    List<string> tupla = GetListObject_DbFieldFromDataReader(entidadPaginar, resultado, pProyeccion, listaBase, pConnectionClass, pDatosLlamada, pConnectionString);
+                    //Si la tupla es vacía no lo agrego
                     if (tupla.Count > 0)
                     {
                         i++;
@@ -719,7 +714,7 @@ namespace DALDataObjectEspecificos
                 }
 
 
-                retorno.Campos = pListaBase;
+                retorno.Campos = listaBase;
                 if (pCantidad < 0)
                 {
                     listaArrayValores.Reverse();
@@ -730,7 +725,7 @@ namespace DALDataObjectEspecificos
 
             else
             {
-                //days table is small, no need to perform a complex query. Just creating a select statment with values.
+                //days table is small, no need to perform a query. Just creating the values.
                 int numInicial = 1;
                 if (pParamPagingFields.Count() != 0)
                 {
@@ -801,8 +796,6 @@ namespace DALDataObjectEspecificos
                 orderByAnteriorCadena = orderByAnteriorCadena.Replace(",", " DESC,") + " DESC";
             }
 
-            UtilDalDataObjectEspecificos util = UtilDalDataObjectEspecificos.Instance;
-
             foreach (DbField param in pFiltros)
             {
                 string clausulaCondition = "";
@@ -854,19 +847,18 @@ namespace DALDataObjectEspecificos
 
             //Ahora creo la consulta final y la ejecuto para recorrerla en el reader.
             cmd.CommandText = selectClause + orderByAnteriorCadena;
-            List<DbFieldBase> pListaBase = new List<DbFieldBase>();
+            List<DbFieldBase> listaBase = new List<DbFieldBase>();
             List<string[]> listaArrayValores = new List<string[]>();
             OdbcDataReader resultado = cmd.ExecuteReader();
 
             int i = 0;
-            DataTable tablaResultado = new DataTable();
-            int pagIni = pPagina * Math.Abs(pCantidad) - 1;
-            int pagFin = pPagina * Math.Abs(pCantidad) - Math.Abs(pCantidad);
-            while (resultado.Read() && (i <= pagIni))
+            int pagFin = pPagina * Math.Abs(pCantidad) - 1;
+            int pagIni = pPagina * Math.Abs(pCantidad) - Math.Abs(pCantidad);
+            while (resultado.Read() && (i <= pagFin))
             {
-                List<string> tupla = GetListObject_DbFieldFromDataReader(entidadPaginar, resultado, pProyeccion, pListaBase, pConnectionClass, pDatosLlamada, pConnectionString);
-                //Si la tupla es vacï¿½a no lo agrego
-                if (i >= pagFin)
+                List<string> tupla = GetListObject_DbFieldFromDataReader(entidadPaginar, resultado, pProyeccion, listaBase, pConnectionClass, pDatosLlamada, pConnectionString);
+                //Si la tupla es vacía no lo agrego
+                if (i >= pagIni)
                 {
                     if (tupla.Count() > 0)
                     {
@@ -883,7 +875,7 @@ namespace DALDataObjectEspecificos
             resultado.Dispose();
             cmd.Dispose();
 
-            retorno.Campos = pListaBase;
+            retorno.Campos = listaBase;
             retorno.Valores = listaArrayValores;
 
             return retorno;
