@@ -345,8 +345,7 @@ namespace DALDataObjectEspecificos
                     lParamFechaDesde = new ParamValue() { Name = "fecha", StrValue = lStrFechaDesde, Tipo = typeof(string), Value = lStrFechaDesde };
                 }
 
-                DateTime lFechaFechaHasta = pFechaHasta;
-                string lStrFechaHasta = UtilStr.FromDateTimeToString(lFechaFechaHasta);
+                string lStrFechaHasta = UtilStr.FromDateTimeToString(pFechaHasta);
 
                 ParamValue lParamFechaHasta = new ParamValue() { Name = "fecha", StrValue = lStrFechaHasta, Tipo = typeof(string), Value = lStrFechaHasta };
 
@@ -609,7 +608,6 @@ namespace DALDataObjectEspecificos
 
             foreach (DataRow dr in lDataSet.Tables[0].Rows)
             {
-                UtilQueries lUtilQueries = new UtilQueries();
                 long Long = -1;
                 Type type = dr["puntero"].GetType();
 
@@ -647,7 +645,6 @@ namespace DALDataObjectEspecificos
             OdbcCommand lCmd = new OdbcCommand(lStrSelect + lStrWhere, pOdbcConn);
             OdbcDataReader dr = lCmd.ExecuteReader();
 
-            DateTime lUltimaFecha = DateTime.MinValue;
             DateTime lUltMov = DateTime.MinValue;
 
             while (dr.Read())
@@ -655,8 +652,6 @@ namespace DALDataObjectEspecificos
                 if(!(dr["fexistenci"] is DBNull))
                 {
                     lUltMov = (DateTime)dr["fexistenci"];
-                    if (lUltMov > lUltimaFecha)
-                        lUltimaFecha = lUltMov;
                 }
                 else
                     lUltMov = DateTime.MinValue;
@@ -667,7 +662,6 @@ namespace DALDataObjectEspecificos
                 }
                 else
                 {
-                    UtilQueries lUtilQueries = new UtilQueries();
                     long Long = -1;
                     Type type = dr["puntero"].GetType();
 
@@ -737,7 +731,6 @@ namespace DALDataObjectEspecificos
                     }
                     else
                     {
-                        UtilQueries lUtilQueries = new UtilQueries();
                         long Long = -1;
                         Type type = dr["puntero"].GetType();
 
@@ -794,7 +787,6 @@ namespace DALDataObjectEspecificos
                 OdbcDataReader dr = lCmd.ExecuteReader();
                 while (dr.Read())
                 {
-                    UtilQueries lUtilQueries = new UtilQueries();
 
                     int lPuntero = Convert.ToInt32(dr["puntero"]);
                     double lStrSaldo = GetStockMesTipoStock_DesdeHasta(pTipoSaldo, lPuntero, pFechaDesde, pFechaHasta, pConnectionClass.OdbcConn);
@@ -1000,7 +992,6 @@ namespace DALDataObjectEspecificos
         public Dictionary<DepositoPartidaArticulo, DatoStockFisicoSaldo> GetDatoStockFisicoSaldo(bool pAlDia, int pTipoSaldo, string pEstado, string pArticulo, List<ListaDepositos> pDepositos, string pPartida, DateTime? pFechaDesde, DateTime pFechaHasta, DatoStockFisicoSaldoProyeccion pProyeccion, ConnectionClass pConnectionClass, DatosLlamada pDatosLlamada, out Tuple<string,bool> pTienePermiso)
         {
             Dictionary<DepositoPartidaArticulo, DatoStockFisicoSaldo> lDevolver = new Dictionary<DepositoPartidaArticulo,DatoStockFisicoSaldo>(new DepositoPartidaArticuloEqualityComparer());
-            UtilQueries SqlTV = new UtilQueries();
             pTienePermiso = new Tuple<string, bool>("ESTASTK",true);
 
             if(!gComponenteValidacion.ValidarPermisoDato(pDatosLlamada,"ESTASTK","Consulta",pEstado,pConnectionClass.TipoBaseDatos,pConnectionClass.ConnectionStringSistemaSeven,pConnectionClass.ContextoSevenSistema))
@@ -1109,7 +1100,7 @@ namespace DALDataObjectEspecificos
 
                                 if (pAlDia)
                                 {
-                                    int? lTipoSaldo = pTipoSaldo;
+                                    int lTipoSaldo = pTipoSaldo;
                                     if(pTipoSaldo == 0 || pTipoSaldo == 3)// Si es Saldo o Saldo Ingresos va Ingresos porque es Mov_stk
                                     {
                                         lTipoSaldo = 3;
@@ -1122,7 +1113,7 @@ namespace DALDataObjectEspecificos
                                     DatoStockFisicoSaldo lDatoStockRestar;
                                     if (pFechaHasta != new DateTime(pFechaHasta.Year, pFechaHasta.Month, DateTime.DaysInMonth(pFechaHasta.Year, pFechaHasta.Month)))
                                     {
-                                        lDatoStockRestar = GetSaldoStockAlDia((int)lTipoSaldo, true, "", pEstado, pArticulo, lStrDeposito, pPartida, pFechaHasta.AddDays(1), new DateTime(pFechaHasta.Year, pFechaHasta.Month, DateTime.DaysInMonth(pFechaHasta.Year, pFechaHasta.Month)), pProyeccion, pConnectionClass.OdbcConn, pDatosLlamada);
+                                        lDatoStockRestar = GetSaldoStockAlDia(lTipoSaldo, true, "", pEstado, pArticulo, lStrDeposito, pPartida, pFechaHasta.AddDays(1), new DateTime(pFechaHasta.Year, pFechaHasta.Month, DateTime.DaysInMonth(pFechaHasta.Year, pFechaHasta.Month)), pProyeccion, pConnectionClass.OdbcConn, pDatosLlamada);
                                         lDatoStockFisicoSaldo.Saldo -= lDatoStockRestar.Saldo;
                                         lDatoStockFisicoSaldo.FechaUltMov = lDatoStockRestar.FechaUltMov;
                                     }
@@ -1131,7 +1122,7 @@ namespace DALDataObjectEspecificos
                                     {
                                         if (pFechaDesde != new DateTime(pFechaDesde.Value.Year, pFechaDesde.Value.Month, 1))
                                         {
-                                            lDatoStockRestar = GetSaldoStockAlDia((int)lTipoSaldo, true, "", pEstado, pArticulo, lStrDeposito, pPartida, pFechaDesde.Value, new DateTime(pFechaDesde.Value.Year, pFechaDesde.Value.Month, DateTime.DaysInMonth(pFechaDesde.Value.Year, pFechaDesde.Value.Month)), pProyeccion, pConnectionClass.OdbcConn, pDatosLlamada);
+                                            lDatoStockRestar = GetSaldoStockAlDia(lTipoSaldo, true, "", pEstado, pArticulo, lStrDeposito, pPartida, pFechaDesde.Value, new DateTime(pFechaDesde.Value.Year, pFechaDesde.Value.Month, DateTime.DaysInMonth(pFechaDesde.Value.Year, pFechaDesde.Value.Month)), pProyeccion, pConnectionClass.OdbcConn, pDatosLlamada);
                                             lDatoStockFisicoSaldo.Saldo += lDatoStockRestar.Saldo;
                                             lDatoStockFisicoSaldo.FechaUltMov = lDatoStockRestar.FechaUltMov;
                                         }
@@ -1145,7 +1136,6 @@ namespace DALDataObjectEspecificos
                     }
                     catch (Exception EDontLoad)
                     {
-                        string f = EDontLoad.Message;
                         throw EDontLoad;
                     }
                 }
@@ -1157,7 +1147,6 @@ namespace DALDataObjectEspecificos
 
         public Dictionary<DepositoPartidaArticulo,DatoStockFisicoSaldo> GetDatoStockFisicoSaldoPartidas(bool pAlDia, int pTipoSaldo, DatosPartida pDatosPartida, DateTime? pFechaDesde, DateTime pFechaHasta, DatoStockFisicoSaldoProyeccion pProyeccion, ConnectionClass pConnectionClass, DatosLlamada pDatosLlamada, out Tuple<string,bool> pTienePermiso)
         {
-            UtilQueries lUtilQueries = new UtilQueries();
             pTienePermiso = new Tuple<string, bool>("ESTASTK",true);
 
             Dictionary<DepositoPartidaArticulo, DatoStockFisicoSaldo> lDevolver = new Dictionary<DepositoPartidaArticulo, DatoStockFisicoSaldo>(new DepositoPartidaArticuloEqualityComparer());
@@ -1322,13 +1311,11 @@ namespace DALDataObjectEspecificos
                                 DatoStockFisicoSaldo lAux2;
                                 pResultDictionary.TryGetValue(new DepositoPartidaArticulo(lDatoStockFisicoSaldo.Deposito, lDatoStockFisicoSaldo.Partida, lDatoStockFisicoSaldo.Articulo), out lAux2);
 
-                                decimal lAuxDecimal = (decimal)Estado.Signo;
-                                lAux2.Saldo += lDatoStockFisicoSaldo.Saldo * lAuxDecimal;
+                                lAux2.Saldo += lDatoStockFisicoSaldo.Saldo * Estado.Signo;
                             }
                             else
                             {
-                                decimal lAuxDecimal = (decimal)Estado.Signo;
-                                lDatoStockFisicoSaldo.Saldo *= lAuxDecimal;
+                                lDatoStockFisicoSaldo.Saldo *= Estado.Signo;
 
                                 agregarSaldoStockALista(lDatoStockFisicoSaldo, ref pResultDictionary);
                             }
@@ -1336,7 +1323,6 @@ namespace DALDataObjectEspecificos
                     }
                     catch (Exception ex)
                     {
-                        string a = ex.Message;
                         throw ex;
                     }
                 }
@@ -1450,7 +1436,6 @@ namespace DALDataObjectEspecificos
                         }
                         else
                         {
-                            UtilQueries lUtilQueries = new UtilQueries();
                             long Long = -1;
                             string lStrCampo = "";
 
@@ -1522,7 +1507,6 @@ namespace DALDataObjectEspecificos
                         }
                         else
                         {
-                            UtilQueries lUtilQueries = new UtilQueries();
                             long Long = -1;
                             string lStrCampo = "";
 
@@ -1602,7 +1586,6 @@ namespace DALDataObjectEspecificos
                 OdbcDataReader dr = lCmd.ExecuteReader();
                 while (dr.Read())
                 {
-                    UtilQueries lUtilQueries = new UtilQueries();
                     long Long = -1;
                     string lStrCampo = "";
 
