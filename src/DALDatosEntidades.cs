@@ -133,8 +133,7 @@ namespace DALDataObjectEspecificos
         {
             BufferPSIG buffer = BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true);
             pTienePermiso = true;
-            DBClases.DBBase DBBase = buffer.GetBase(pBase, pConnectionClass, pDatosLlamada.Empresa).First();
-            return DBBase;
+            return buffer.GetBase(pBase, pConnectionClass, pDatosLlamada.Empresa).First();
         }
 
 
@@ -297,7 +296,6 @@ namespace DALDataObjectEspecificos
             DataSet dataSet = new DataSet();
             odbcAdapter.Fill(dataSet);
 
-            List<CapituloClass> capitulos = new List<CapituloClass>();
             foreach (DataRow rowBase in dataSet.Tables[0].Rows)
             {
                 if ((!(rowBase["posicion"] is DBNull)) && (!diccionarioAtributosCliente.ContainsKey(Convert.ToInt32(rowBase["posicion"].ToString().Trim()))))
@@ -352,26 +350,26 @@ namespace DALDataObjectEspecificos
 
         public string GetUnidadArticulo(string codigo, int pNumAtributo, ConnectionClass pOdbcConn, String pEmpresa, bool pEslocal)
         {
-            List<DBClases.DBArticulos_Unids> lstDBArticulos_Vinc = ConnectionUtils.BufferPSIG.Instance(pEslocal, true).GetUnidadesArticulos(codigo, pNumAtributo, pOdbcConn, pEmpresa);
-            if (lstDBArticulos_Vinc.Count != 0)
-                return lstDBArticulos_Vinc.First().Unidad.Value;
+            List<DBClases.DBArticulos_Unids> lstDBArticulos_Unids = ConnectionUtils.BufferPSIG.Instance(pEslocal, true).GetUnidadesArticulos(codigo, pNumAtributo, pOdbcConn, pEmpresa);
+            if (lstDBArticulos_Unids.Count != 0)
+                return lstDBArticulos_Unids.First().Unidad.Value;
             else
                 return null;
         }
         public string GetDecimalesUnidadArticulo(string codigo, int pNumAtributo, ConnectionClass pOdbcConn, String pEmpresa, bool pEsLocal)
         {
-            List<DBClases.DBArticulos_Unids> lstDBArticulos_Vinc = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true).GetUnidadesArticulos(codigo, pNumAtributo, pOdbcConn, pEmpresa);
-            if (lstDBArticulos_Vinc.Count != 0)
-                return lstDBArticulos_Vinc.First().Decimales.Value.ToString();
+            List<DBClases.DBArticulos_Unids> lstDBArticulos_Unids = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true).GetUnidadesArticulos(codigo, pNumAtributo, pOdbcConn, pEmpresa);
+            if (lstDBArticulos_Unids.Count != 0)
+                return lstDBArticulos_Unids.First().Decimales.Value.ToString();
             else
                 return null;
         }
 
         public string GetFactorConverUnidadArticulo(string codigo, int pNumAtributo, ConnectionClass pOdbcConn, String pEmpresa, bool pEslocal)
         {
-            List<DBClases.DBArticulos_Unids> lstDBArticulos_Vinc = ConnectionUtils.BufferPSIG.Instance(pEslocal, true).GetUnidadesArticulos(codigo, pNumAtributo, pOdbcConn, pEmpresa);
-            if (lstDBArticulos_Vinc.Count != 0)
-                return lstDBArticulos_Vinc.First().Conver.Value.ToString();
+            List<DBClases.DBArticulos_Unids> lstDBArticulos_Unids = ConnectionUtils.BufferPSIG.Instance(pEslocal, true).GetUnidadesArticulos(codigo, pNumAtributo, pOdbcConn, pEmpresa);
+            if (lstDBArticulos_Unids.Count != 0)
+                return lstDBArticulos_Unids.First().Conver.Value.ToString();
             else
                 return null;
         }
@@ -379,8 +377,7 @@ namespace DALDataObjectEspecificos
         //method GetAtributosCodificablesCodigo
         public List<DBClases.DBCodigos_Cfg> GetAtributosCodificablesCodigo(ConnectionClass pOdbcConn, String pEmpresa, bool pEsLocal)
         {
-            BufferPSIG Bufferpsig = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true);
-            return Bufferpsig.GetCodigos_Atributos(pOdbcConn, pEmpresa);
+            return ConnectionUtils.BufferPSIG.Instance(pEsLocal, true).GetCodigos_Atributos(pOdbcConn, pEmpresa);
         }
 
         public List<DBClases.DBParam_Adic_Codigos> GetVinculosAdicionalesCodigo(ConnectionClass pOdbcConn, String pEmpresa, bool pEslocal)
@@ -546,7 +543,6 @@ namespace DALDataObjectEspecificos
             }
 
             DALDataObject.DBDataObject entidad = GetDBDataObjectFromEntidadPaginar(pEntidadPaginar, tipoBD);
-            PagingEntity entidadPaginar = new PagingEntity();
             gUtilDAL.AsignarPropiedades(entidad.Properties, pReader);
             return entidad;
         }
@@ -964,7 +960,6 @@ namespace DALDataObjectEspecificos
             UtilQuery.UtilQueries utilQuerys = new UtilQuery.UtilQueries();
 
             PropertyInfo[] propiedades = Objeto.GetType().GetProperties();
-            object ao = Objeto;
 
             String pWhere = "";
 
@@ -975,12 +970,12 @@ namespace DALDataObjectEspecificos
 
             foreach (PropertyInfo propiedadInfo in propiedades)
             {
-                if (propiedadInfo != null && propiedadInfo.GetValue(ao, null) != null)
+                if (propiedadInfo != null && propiedadInfo.GetValue(Objeto, null) != null)
                 {
                     if (propiedadInfo.PropertyType == typeof(String) || propiedadInfo.PropertyType == typeof(Int32) ||
                        propiedadInfo.PropertyType == typeof(Single))
                     {
-                        String valor = propiedadInfo.GetValue(ao, null).ToString().TrimEnd();
+                        String valor = propiedadInfo.GetValue(Objeto, null).ToString().TrimEnd();
                         String campo = GetNombreCampoEnTabla(propiedadInfo.Name, tabla);
 
                         if (!String.IsNullOrEmpty(campo))
@@ -1020,7 +1015,7 @@ namespace DALDataObjectEspecificos
                             propiedadInfo.PropertyType == typeof(Nullable<short>) ||
                             propiedadInfo.PropertyType == typeof(Nullable<float>)))
                         {
-                            String valor = propiedadInfo.GetValue(ao, null).ToString().Trim();
+                            String valor = propiedadInfo.GetValue(Objeto, null).ToString().Trim();
                             String campo = GetNombreCampoEnTabla(propiedadInfo.Name, tabla);
                             if (!String.IsNullOrEmpty(campo))
                             {
@@ -1050,7 +1045,7 @@ namespace DALDataObjectEspecificos
                             if ((propiedadInfo.PropertyType == typeof(Nullable<DateTime>) ||
                                 propiedadInfo.PropertyType == typeof(DateTime)))
                             {
-                                DateTime valor = Convert.ToDateTime(propiedadInfo.GetValue(ao, null));
+                                DateTime valor = Convert.ToDateTime(propiedadInfo.GetValue(Objeto, null));
                                 String campo = GetNombreCampoEnTabla(propiedadInfo.Name, tabla);
                                 if (!String.IsNullOrEmpty(campo))
                                 {
@@ -1144,7 +1139,6 @@ namespace DALDataObjectEspecificos
             UtilQuery.UtilQueries utilQuerys = new UtilQuery.UtilQueries();
 
             PropertyInfo[] propiedades = Objeto.GetType().GetProperties();
-            object ao = Objeto;
             String pWhere = "";
 
             int contaCoincidencias = 0;
@@ -1154,11 +1148,11 @@ namespace DALDataObjectEspecificos
 
             foreach (PropertyInfo propiedadInfo in propiedades)
             {
-                if (propiedadInfo != null && propiedadInfo.GetValue(ao, null) != null)
+                if (propiedadInfo != null && propiedadInfo.GetValue(Objeto, null) != null)
                 {
                     if (propiedadInfo.PropertyType == typeof(Nullable<Boolean>))
                     {
-                        bool valor = Convert.ToBoolean(propiedadInfo.GetValue(ao, null));
+                        bool valor = Convert.ToBoolean(propiedadInfo.GetValue(Objeto, null));
                         String campo = GetNombreCampoEnTabla(propiedadInfo.Name, tabla);
 
                         if (!String.IsNullOrEmpty(campo))
@@ -1990,7 +1984,7 @@ namespace DALDataObjectEspecificos
             return datoArtPrecio;
         }
 
-        //Precondicion: reader en la posicion de la fila que quiero traer, pConnection para obtener los decimales de la familia
+        //Precondicion: reader en la posicion de la fila que quiero traer, connection para obtener los decimales de la lista de precios
         //Poscondicion: Obtiene un PSIGContractsNull.DatoArticuloPrecioActualAnterior
         private DatoArticuloPrecioActualAnterior GetArticuloPrecio_PrecioAntFromDataReader(OdbcDataReader pReader, OdbcConnection connection, int? pCantDeci = null)
         {
@@ -2019,7 +2013,6 @@ namespace DALDataObjectEspecificos
         }
         private int GetDecimalFromList(string listName, OdbcConnection pConn)
         {
-            List<DatoArticuloPrecioActualAnterior> lista = new List<DatoArticuloPrecioActualAnterior>();
             String odbcQuery = "lista_precios";
             OdbcCommand comRead = new OdbcCommand("SELECT p.decimales FROM " + odbcQuery + " p WHERE p.lista='" + listName.Replace("'", "''") + "'", pConn);
             OdbcDataReader reader = comRead.ExecuteReader();
@@ -2455,10 +2448,9 @@ namespace DALDataObjectEspecificos
             if (pFiltro != null && pCamposCodigosPorCuenta != null)
             {
                 PropertyInfo[] propiedades = pFiltro.GetType().GetProperties();
-                object ao = pFiltro;
                 foreach (PropertyInfo propiedadInfo in propiedades)
                 {
-                    if (propiedadInfo != null && propiedadInfo.GetValue(ao, null) != null)
+                    if (propiedadInfo != null && propiedadInfo.GetValue(pFiltro, null) != null)
                     {
                         String campo = GetNombreCampoEnTabla(propiedadInfo.Name, pNombreTabla);
                         if (!pCamposCodigosPorCuenta.Contains(campo))
@@ -2676,7 +2668,7 @@ namespace DALDataObjectEspecificos
             List<DatoCodigoNull> lstDatoCodigo = new List<DatoCodigoNull>();
 
             string odbcTableCodigosPorCuenta = "codigos_por_cuenta";
-            string odbcTableciones = "codigos";
+            string odbcTableCodigos = "codigos";
 
             string odbcTableAtributo = "codigos_atributos";
             string odbcTableVinculo = "codigos_vinculos";
@@ -2684,14 +2676,14 @@ namespace DALDataObjectEspecificos
 
             //Determina si es necesario unir con la tabla de codigos
             List<String> camposCodigosPorCuenta = new List<String>() { "codigo", "nombre", "cedula", "razonsoc", "ruc" };
-            bool cargarCodigosPrimero = NecesitoCodigos(pProyeccion, pConnectionClass.TipoBaseDatos, Filtro, camposCodigosPorCuenta, odbcTableciones);
+            bool cargarCodigosPrimero = NecesitoCodigos(pProyeccion, pConnectionClass.TipoBaseDatos, Filtro, camposCodigosPorCuenta, odbcTableCodigos);
             if (cargarCodigosPrimero)
             {
                 odbcCommand =
-                  "SELECT " + odbcTableciones + ".* FROM " +
+                  "SELECT " + odbcTableCodigos + ".* FROM " +
                       odbcTableCodigosPorCuenta +
-                      " INNER JOIN " + odbcTableciones +
-                      " ON " + odbcTableCodigosPorCuenta + ".codigo = " + odbcTableciones + ".codigo " ;
+                      " INNER JOIN " + odbcTableCodigos +
+                      " ON " + odbcTableCodigosPorCuenta + ".codigo = " + odbcTableCodigos + ".codigo " ;
 
             }
             else
@@ -2705,14 +2697,14 @@ namespace DALDataObjectEspecificos
             OdbcCommand comRead = new OdbcCommand(odbcCommand, pConnectionClass.OdbcConn);
             if (Filtro != null)
             {
-                filtrosCodigo = GetWhereConditionGeneric(Filtro, odbcTableciones, pConnectionClass.TipoBaseDatos, comRead, false);
+                filtrosCodigo = GetWhereConditionGeneric(Filtro, odbcTableCodigos, pConnectionClass.TipoBaseDatos, comRead, false);
 
                 foreach (string campoACambiar in camposCodigosPorCuenta)
                 {
-                    filtrosCodigo = filtrosCodigo.Replace(odbcTableciones + "." + campoACambiar, odbcTableCodigosPorCuenta + "." + campoACambiar);
+                    filtrosCodigo = filtrosCodigo.Replace(odbcTableCodigos + "." + campoACambiar, odbcTableCodigosPorCuenta + "." + campoACambiar);
                 }
 
-                String odbcWhereBool = GetWhereConditionGeneric_Booleanos(Filtro, odbcTableciones);
+                String odbcWhereBool = GetWhereConditionGeneric_Booleanos(Filtro, odbcTableCodigos);
                 if (!String.IsNullOrEmpty(odbcWhereBool))
                 {
                     if (!String.IsNullOrEmpty(filtrosCodigo))
@@ -2738,7 +2730,7 @@ namespace DALDataObjectEspecificos
                     
                     if (!String.IsNullOrEmpty(whereAtrib))
                     {
-                        String strAtrib = " LEFT JOIN " + odbcTableAtributo + " ON " + odbcTableciones + ".codigo = " + odbcTableAtributo + ".codigo ";
+                        String strAtrib = " LEFT JOIN " + odbcTableAtributo + " ON " + odbcTableCodigos + ".codigo = " + odbcTableAtributo + ".codigo ";
                         odbcCommand += strAtrib;
                     }
                 }
@@ -2759,7 +2751,7 @@ namespace DALDataObjectEspecificos
                     
                     if (!String.IsNullOrEmpty(whereVinc))
                     {
-                        String strVinc = " LEFT JOIN " + odbcTableVinculo + " ON " + odbcTableciones + ".codigo = " + odbcTableVinculo + ".codigo ";
+                        String strVinc = " LEFT JOIN " + odbcTableVinculo + " ON " + odbcTableCodigos + ".codigo = " + odbcTableVinculo + ".codigo ";
                         odbcCommand += strVinc;
                     }
                 }
@@ -2888,7 +2880,7 @@ namespace DALDataObjectEspecificos
 
         #region promociones
         //Precondicion: reader en la posicion de la fila que quiero traer
-        //Poscondicion: Obtiene un PSIGContracts.DatoPromociones
+        //Poscondicion: Obtiene un PSIGContracts.DatoEscalDtResponse
         private DatoEscalDtResponse GetEscalDtnFromDataReader(OdbcDataReader pReader, ConnectionClass pConnectionClass)
         {
             DatoEscalDtResponse escaldt = new DatoEscalDtResponse();
