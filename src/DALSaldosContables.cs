@@ -34,8 +34,6 @@ namespace DALDataObjectEspecificos
 
         public List<RubroClass> GetRubros(ConnectionUtils.ConnectionClass pConnectionClass, PSIGContracts.DatosLlamada pDatosLlamada)
         {
-            UtilDalDataObjectEspecificos lUtil = UtilDalDataObjectEspecificos.Instance;
-
             List<DBRubro> lstRubros = new List<DBRubro>();
             lstRubros = ConnectionUtils.BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetPlan_de_Cuenta("",
                         pConnectionClass, pDatosLlamada.Empresa);            
@@ -58,12 +56,10 @@ namespace DALDataObjectEspecificos
 
         public List<BaseClass> GetBases(ConnectionUtils.ConnectionClass pConnectionClass, PSIGContracts.DatosLlamada pDatosLlamada)
         {           
-            UtilDalDataObjectEspecificos lUtil = UtilDalDataObjectEspecificos.Instance;
-
-            List<DBBase> lstResult = new List<DBBase>();
+            List<DBBase> lstDBBases = new List<DBBase>();
             var lstBases = new List<BaseClass>();
-            lstResult = ConnectionUtils.BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetBase("", pConnectionClass, pDatosLlamada.Empresa);
-            foreach (DBBase dbBase in lstResult)
+            lstDBBases = ConnectionUtils.BufferPSIG.Instance(pDatosLlamada.EsLocalLlamada, true).GetBase("", pConnectionClass, pDatosLlamada.Empresa);
+            foreach (DBBase dbBase in lstDBBases)
             {
                 if (gComponenteValidacion.ValidarPermisoDato(pDatosLlamada, "PLACUE", "Consulta",
                     dbBase.Base.Value, pConnectionClass.TipoBaseDatos, pConnectionClass.ConnectionStringSistemaSeven, pConnectionClass.ContextoSevenSistema))
@@ -80,14 +76,12 @@ namespace DALDataObjectEspecificos
 
         public List<CapituloClass> GetCapitulos(ConnectionUtils.ConnectionClass pConnectionClass, string pEmpresa, bool pEsLocal)
         {
-            UtilDalDataObjectEspecificos lUtil = UtilDalDataObjectEspecificos.Instance;
-
-            List<DBParam_Capitulos> result = new List<DBParam_Capitulos>();
-            result = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true).GetParam_Capitulos(
+            List<DBParam_Capitulos> lstDBCapitulos = new List<DBParam_Capitulos>();
+            lstDBCapitulos = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true).GetParam_Capitulos(
                 "", pConnectionClass, pEmpresa);
             var lstCapitulos = new List<CapituloClass>();
 
-            foreach (DBParam_Capitulos row in result)
+            foreach (DBParam_Capitulos row in lstDBCapitulos)
             {
                 lstCapitulos.Add(new CapituloClass
                 {
@@ -100,10 +94,8 @@ namespace DALDataObjectEspecificos
 
         public string ObtenerFormula( string pBase, ConnectionUtils.ConnectionClass pConnectionClass, string pEmpresa, bool pEsLocal)
         {
-            string base_analisis = "";
-            base_analisis = ConnectionUtils.BufferPSIG.Instance(pEsLocal, true).GetBase(pBase,
+            return ConnectionUtils.BufferPSIG.Instance(pEsLocal, true).GetBase(pBase,
                 pConnectionClass, pEmpresa).First().Formula.Value;
-            return base_analisis;
         }
 
         public List<string> ObtenerCodigosGrupo(string pGrupo, ConnectionUtils.ConnectionClass pConnectionClass)
@@ -446,7 +438,7 @@ namespace DALDataObjectEspecificos
              * refleja las fechas del Ejercicio ya que este puede cambiar en distintos meses
              */
             DateTime ultFecha = new DateTime(1900, 1, 1);
-            DateTime ret = new DateTime(1900, 1, 1);
+            DateTime fechaLeida = new DateTime(1900, 1, 1);
 
             while (myReader.Read())
             {
@@ -455,7 +447,7 @@ namespace DALDataObjectEspecificos
             }
             while (myReader.Read())
             {
-                ret = (DateTime)myReader["ejercicio"];
+                fechaLeida = (DateTime)myReader["ejercicio"];
                 if (delta < 1)
                 {
                     myReader.Dispose();
@@ -463,8 +455,8 @@ namespace DALDataObjectEspecificos
                     return ultFecha;
                 }
                 
-                if (!DateTime.Equals(ultFecha, ret)) delta--;
-                ultFecha = ret;
+                if (!DateTime.Equals(ultFecha, fechaLeida)) delta--;
+                ultFecha = fechaLeida;
             }
 
             myReader.Dispose();
@@ -632,8 +624,8 @@ namespace DALDataObjectEspecificos
             double creditoTR = 0;
             double saldoTR = 0;
 
-            Importes myResult_inicial = new Importes();
-            Importes myResult_final = new Importes();
+            Importes myAjusteDebe = new Importes();
+            Importes myAjusteHaber = new Importes();
 
             DateTime fehcaMod;
             bool primervuelta = true;
@@ -794,23 +786,23 @@ namespace DALDataObjectEspecificos
                         {//Ajustes                               
                             if (myReader["concepto"].ToString().ToUpperInvariant().Contains("MN"))
                             {                        
-                                myResult_final.ImporteMN += Convert.ToDouble(myReader["credito"]);
-                                myResult_inicial.ImporteMN += Convert.ToDouble(myReader["debito"]);
+                                myAjusteHaber.ImporteMN += Convert.ToDouble(myReader["credito"]);
+                                myAjusteDebe.ImporteMN += Convert.ToDouble(myReader["debito"]);
                             }
                             else if (myReader["concepto"].ToString().ToUpperInvariant().Contains("ME"))
                             {
-                                myResult_final.ImporteMR += Convert.ToDouble(myReader["credito"]);
-                                myResult_inicial.ImporteMR += Convert.ToDouble(myReader["debito"]);
+                                myAjusteHaber.ImporteMR += Convert.ToDouble(myReader["credito"]);
+                                myAjusteDebe.ImporteMR += Convert.ToDouble(myReader["debito"]);
                             }
                             else if (myReader["concepto"].ToString().ToUpperInvariant().Contains("TR"))
                             {
-                                myResult_final.ImporteTR += Convert.ToDouble(myReader["credito"]);
-                                myResult_inicial.ImporteTR += Convert.ToDouble(myReader["debito"]);
+                                myAjusteHaber.ImporteTR += Convert.ToDouble(myReader["credito"]);
+                                myAjusteDebe.ImporteTR += Convert.ToDouble(myReader["debito"]);
                             }
                             else if (pTipoSaldo == 2 && myReader["concepto"].ToString().ToUpperInvariant().Contains("CT"))
                             {
-                                myResult_final.ImporteMR += Convert.ToDouble(myReader["credito"]);
-                                myResult_inicial.ImporteMR += Convert.ToDouble(myReader["debito"]);
+                                myAjusteHaber.ImporteMR += Convert.ToDouble(myReader["credito"]);
+                                myAjusteDebe.ImporteMR += Convert.ToDouble(myReader["debito"]);
                             }
                         }
                     }
@@ -877,8 +869,8 @@ namespace DALDataObjectEspecificos
                                 {
                                     if (myReader["concepto"].ToString().ToUpperInvariant().Contains("MN"))
                                     {                                        
-                                        myResult_final.ImporteMN += Convert.ToDouble(myReader["credito"]);
-                                        myResult_inicial.ImporteMN += Convert.ToDouble(myReader["debito"]);
+                                        myAjusteHaber.ImporteMN += Convert.ToDouble(myReader["credito"]);
+                                        myAjusteDebe.ImporteMN += Convert.ToDouble(myReader["debito"]);
                                         if (mesDataReader == mesSistema)
                                         {
                                             saldoMN = Utils.Util.GetDouble(myReader, "saldo");
@@ -886,8 +878,8 @@ namespace DALDataObjectEspecificos
                                     }
                                     else if (myReader["concepto"].ToString().ToUpperInvariant().Contains("ME"))
                                     {
-                                        myResult_final.ImporteMR += Convert.ToDouble(myReader["credito"]);
-                                        myResult_inicial.ImporteMR += Convert.ToDouble(myReader["debito"]);
+                                        myAjusteHaber.ImporteMR += Convert.ToDouble(myReader["credito"]);
+                                        myAjusteDebe.ImporteMR += Convert.ToDouble(myReader["debito"]);
                                         if (mesDataReader == mesSistema)
                                         {
                                             saldoMR = Utils.Util.GetDouble(myReader, "saldo");
@@ -895,8 +887,8 @@ namespace DALDataObjectEspecificos
                                     }
                                     else if (myReader["concepto"].ToString().ToUpperInvariant().Contains("TR"))
                                     {
-                                        myResult_final.ImporteTR += Convert.ToDouble(myReader["credito"]);
-                                        myResult_inicial.ImporteTR += Convert.ToDouble(myReader["debito"]);
+                                        myAjusteHaber.ImporteTR += Convert.ToDouble(myReader["credito"]);
+                                        myAjusteDebe.ImporteTR += Convert.ToDouble(myReader["debito"]);
                                         if (mesDataReader == mesSistema)
                                         {
                                             saldoTR = Utils.Util.GetDouble(myReader, "saldo");
@@ -904,8 +896,8 @@ namespace DALDataObjectEspecificos
                                     }
                                     else if (pTipoSaldo == 2 && myReader["concepto"].ToString().ToUpperInvariant().Contains("CT"))
                                     {
-                                        myResult_final.ImporteMR += Convert.ToDouble(myReader["credito"]);
-                                        myResult_inicial.ImporteMR += Convert.ToDouble(myReader["debito"]);
+                                        myAjusteHaber.ImporteMR += Convert.ToDouble(myReader["credito"]);
+                                        myAjusteDebe.ImporteMR += Convert.ToDouble(myReader["debito"]);
                                         if (mesDataReader == mesSistema)
                                         {
                                             saldoMR = Utils.Util.GetDouble(myReader, "saldo");
@@ -951,10 +943,8 @@ namespace DALDataObjectEspecificos
 
                 Type tipoEntidad = DALUtils.Utiles.GetTipoEntidad(miQuery);
                 IQueryable records = null;
-                List<object> lstOrder = new List<object>();
-                lstOrder.Add("DESC");
                 records = pConnectionClass.ContextoSevenEmpresa.Set(tipoEntidad).Where(queryFinal, lstValores.ToArray())
-                    .OrderBy("mes " + lstOrder[0]);
+                    .OrderBy("mes DESC");
 
                 if (records.Count() >= 0)
                 {
@@ -982,7 +972,7 @@ namespace DALDataObjectEspecificos
                             }
                             mesDataReader =  Utils.Util.GetDateTime(record, "mes");
    
-                            if (concepto.ToString().ToUpperInvariant().Contains("MN"))
+                            if (concepto.ToUpperInvariant().Contains("MN"))
                             {
                                 debitoMN += debito;
                                 creditoMN += credito;
@@ -991,7 +981,7 @@ namespace DALDataObjectEspecificos
                                     saldoMN = Utils.Util.GetDouble(record, "saldo");
                                 }
                             }
-                            else if (concepto.ToString().ToUpperInvariant().Contains("ME"))
+                            else if (concepto.ToUpperInvariant().Contains("ME"))
                             {
                                 debitoMR += debito;
                                 creditoMR += credito;
@@ -1000,7 +990,7 @@ namespace DALDataObjectEspecificos
                                     saldoMR = Utils.Util.GetDouble(record, "saldo");
                                 }
                             }
-                            else if (concepto.ToString().ToUpperInvariant().Contains("TR"))
+                            else if (concepto.ToUpperInvariant().Contains("TR"))
                             {
                                 debitoTR += debito;
                                 creditoTR += credito;
@@ -1009,7 +999,7 @@ namespace DALDataObjectEspecificos
                                     saldoTR = Utils.Util.GetDouble(record, "saldo");
                                 }
                             }
-                            else if (pTipoSaldo == 2 && concepto.ToString().ToUpperInvariant().Contains("CT"))
+                            else if (pTipoSaldo == 2 && concepto.ToUpperInvariant().Contains("CT"))
                             {
                                 debitoMR += debito;
                                 creditoMR += credito;
@@ -1021,25 +1011,25 @@ namespace DALDataObjectEspecificos
                         }
                         else
                         {//Ajustes                                    
-                            if (concepto.ToString().ToUpperInvariant().Contains("MN"))
+                            if (concepto.ToUpperInvariant().Contains("MN"))
                             {
-                                myResult_final.ImporteMN += credito;
-                                myResult_inicial.ImporteMN += debito;
+                                myAjusteHaber.ImporteMN += credito;
+                                myAjusteDebe.ImporteMN += debito;
                             }
-                            else if (concepto.ToString().ToUpperInvariant().Contains("ME"))
+                            else if (concepto.ToUpperInvariant().Contains("ME"))
                             {
-                                myResult_final.ImporteMR += credito;
-                                myResult_inicial.ImporteMR += debito;
+                                myAjusteHaber.ImporteMR += credito;
+                                myAjusteDebe.ImporteMR += debito;
                             }
-                            else if (concepto.ToString().ToUpperInvariant().Contains("TR"))
+                            else if (concepto.ToUpperInvariant().Contains("TR"))
                             {
-                                myResult_final.ImporteTR += credito;
-                                myResult_inicial.ImporteTR += debito;
+                                myAjusteHaber.ImporteTR += credito;
+                                myAjusteDebe.ImporteTR += debito;
                             }
-                            else if (pTipoSaldo == 2 && concepto.ToString().ToUpperInvariant().Contains("CT"))
+                            else if (pTipoSaldo == 2 && concepto.ToUpperInvariant().Contains("CT"))
                             {
-                                myResult_final.ImporteMR += credito;
-                                myResult_inicial.ImporteMR += debito;
+                                myAjusteHaber.ImporteMR += credito;
+                                myAjusteDebe.ImporteMR += debito;
                             }
                         }
                     }
@@ -1059,13 +1049,13 @@ namespace DALDataObjectEspecificos
             retorno.SaldoInicial.ImporteMR = Math.Round(saldoMR - creditoMR + debitoMR, 2);
             retorno.SaldoInicial.ImporteTR = Math.Round(saldoTR - creditoTR + debitoTR, 2);
             
-            retorno.AjusteDebe.ImporteMR = Math.Round(myResult_inicial.ImporteMR, 2);
-            retorno.AjusteDebe.ImporteMN = Math.Round(myResult_inicial.ImporteMN, 2);
-            retorno.AjusteDebe.ImporteTR = Math.Round(myResult_inicial.ImporteTR, 2);
+            retorno.AjusteDebe.ImporteMR = Math.Round(myAjusteDebe.ImporteMR, 2);
+            retorno.AjusteDebe.ImporteMN = Math.Round(myAjusteDebe.ImporteMN, 2);
+            retorno.AjusteDebe.ImporteTR = Math.Round(myAjusteDebe.ImporteTR, 2);
         
-            retorno.AjusteHaber.ImporteMR = Math.Round(myResult_final.ImporteMR, 2);
-            retorno.AjusteHaber.ImporteMN = Math.Round(myResult_final.ImporteMN, 2);
-            retorno.AjusteHaber.ImporteTR = Math.Round(myResult_final.ImporteTR, 2);
+            retorno.AjusteHaber.ImporteMR = Math.Round(myAjusteHaber.ImporteMR, 2);
+            retorno.AjusteHaber.ImporteMN = Math.Round(myAjusteHaber.ImporteMN, 2);
+            retorno.AjusteHaber.ImporteTR = Math.Round(myAjusteHaber.ImporteTR, 2);
         
             retorno.FechaUltimoMovimiento = lastModificationDate;
             return retorno;
@@ -1086,14 +1076,14 @@ namespace DALDataObjectEspecificos
                 string myTablaMayor = "mayor";
                 string myTablaEstadoCtas = "estados_de_cuentas";
                 string myTablaEstadoCtas_Vistas = "estados_de_cuentas_vistas";
-                string tabla_elegida = "" + myTablaEstadoCtas;
+                string tabla_elegida = myTablaEstadoCtas;
                 if (string.IsNullOrEmpty(pCodigo) || string.IsNullOrEmpty(pCodigo.Replace(",", "")))
                 {
-                    tabla_elegida = "" + myTablaMayor;
+                    tabla_elegida = myTablaMayor;
                 }
                 if (!string.IsNullOrEmpty(pVista))
                 {
-                    tabla_elegida = "" + myTablaEstadoCtas_Vistas;
+                    tabla_elegida = myTablaEstadoCtas_Vistas;
                 }
 
                 string myQuery = "SELECT * FROM " + tabla_elegida + " ";
@@ -1662,10 +1652,10 @@ namespace DALDataObjectEspecificos
                 string myTablaCodigos_grupo = "codigos_por_grupo";
                 string myTablaMayor = "mayor";
                 string myTablaEstadoCtas = "estados_de_cuentas";
-                string tabla_elegida = "" + myTablaEstadoCtas;
+                string tabla_elegida = myTablaEstadoCtas;
                 if (string.IsNullOrEmpty(pCodigo))
                 {
-                    tabla_elegida = "" + myTablaMayor;
+                    tabla_elegida = myTablaMayor;
                 }
                 string myQuery = "SELECT * FROM " + tabla_elegida + " ";
 
@@ -1692,7 +1682,7 @@ namespace DALDataObjectEspecificos
                 myParam.Value = pFechaDesde;
                 myCmd.Parameters.Add(myParam);
 
-                myParam = new OdbcParameter("@fechaDesde", OdbcType.Date);
+                myParam = new OdbcParameter("@fechaHasta", OdbcType.Date);
                 myParam.Value = pFechaHasta;
                 myCmd.Parameters.Add(myParam);
 
@@ -1956,7 +1946,7 @@ namespace DALDataObjectEspecificos
             while (myReader.Read())
             {
                 myPuntero = Convert.ToInt32(myReader["puntero"]);
-                result.Add(Convert.ToInt32(myPuntero));
+                result.Add(myPuntero);
             }
             myReader.Dispose();
             myCmd.Dispose();
