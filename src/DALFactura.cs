@@ -4,7 +4,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.Data.Common;
 using System.Data.Odbc;
 using System.Globalization;
 using System.Linq;
@@ -106,7 +105,7 @@ namespace DALDataObjectEspecificos
             foreach (OdbcDataReader row in dr)
             {
                 var l_DBFacturas_Cabezal = new DBFacturas_Cabezal(tipobd);
-                utilDAL.AsignarPropiedades(l_DBFacturas_Cabezal.Properties, (DbDataReader)row);
+                utilDAL.AsignarPropiedades(l_DBFacturas_Cabezal.Properties, row);
                 result.Add(l_DBFacturas_Cabezal);
             }
 
@@ -296,14 +295,14 @@ namespace DALDataObjectEspecificos
                     // parameterised engines, and an empty element from a trailing comma still
                     // produces a condition.
                     var l_aFechas = Fecha.Split(',');
-                    ParamValue gValue1;
+                    ParamValue lValue1;
                     string lOR = "";
                     foreach (string l_Fecha in l_aFechas)
                     {
-                        string strOperador;
+                        string strCondicion;
                         if (pTipoBaseDatos == TipoBD.MSAccess || pTipoBaseDatos == TipoBD.SQLITE)
                         {
-                            gValue1 = new ParamValue
+                            lValue1 = new ParamValue
                                           {
                                               Name = pEnlace ? "fecha_enlace" : "fecha",
                                               StrValue = l_Fecha,
@@ -319,7 +318,7 @@ namespace DALDataObjectEspecificos
                             par1.Value = DateTime.ParseExact(l_Fecha, "yyyy-MM-dd",
                                                              CultureInfo.InvariantCulture);
                             l_command.Parameters.Add(par1);
-                            gValue1 = new ParamValue
+                            lValue1 = new ParamValue
                                           {
                                               Name = pEnlace ? "fecha_enlace" : "fecha",
                                               StrValue = "?",
@@ -329,8 +328,8 @@ namespace DALDataObjectEspecificos
                                               Operador = OperadoresLogicos.IgualQue
                                           };
                         }
-                        strOperador = lq.ConcatParameterWithAnd(pTableName, gValue1);
-                        lOR = lOR + strOperador + " OR ";
+                        strCondicion = lq.ConcatParameterWithAnd(pTableName, lValue1);
+                        lOR = lOR + strCondicion + " OR ";
                     } // fin del for
                     if (!string.IsNullOrEmpty(lOR))
                         lOR = lOR.Remove(lOR.Length - 4);
@@ -341,12 +340,12 @@ namespace DALDataObjectEspecificos
                 }
                 else // solo una fecha
                 {
-                    ParamValue gValue1;
+                    ParamValue lValue1;
                     if (pTipoBaseDatos == TipoBD.MSAccess || pTipoBaseDatos == TipoBD.SQLITE)
                     {
                         // No Operador is set for the single date, so the comparison used is
                         // whatever default ParamValue and ConcatParameterWithAnd apply.
-                        gValue1 = new ParamValue
+                        lValue1 = new ParamValue
                                       {
                                           Name = pEnlace ? "fecha_enlace" : "fecha",
                                           StrValue = Fecha,
@@ -363,7 +362,7 @@ namespace DALDataObjectEspecificos
                         par1.OdbcType = OdbcType.DateTime;
                         par1.Value = Fecha;
                         l_command.Parameters.Add(par1);
-                        gValue1 = new ParamValue
+                        lValue1 = new ParamValue
                                       {
                                           Name = pEnlace ? "fecha_enlace" : "fecha",
                                           StrValue = "?",
@@ -371,7 +370,7 @@ namespace DALDataObjectEspecificos
                                           Value = Fecha
                                       };
                     }
-                    var str = lq.ConcatParameterWithAnd(pTableName, gValue1);
+                    var str = lq.ConcatParameterWithAnd(pTableName, lValue1);
                     result = lq.ConcatStrWithAnd(result, str);
                 }
             }
@@ -534,9 +533,6 @@ namespace DALDataObjectEspecificos
                         var lmoneda = "moneda" + posicion.ToString().TrimEnd();
                         var lredondeo = "redto" + posicion.ToString().TrimEnd();
 
-                        var l_Field1 = new CCustomField();
-                        l_Field1.FieldName = lmoneda;
-
                         // The field types are assumed to be CStringField and CDoubleField; any
                         // other type makes the cast throw InvalidCastException.
                         CCustomField l_Field2 = l_DBParamFac.GetFieldDeName(lmoneda);
@@ -590,9 +586,9 @@ namespace DALDataObjectEspecificos
             var comm = new OdbcCommand();
             comm.Connection = pConnectionClass.OdbcConn;
             comm.CommandText = lQuery;
-            comm.Parameters.AddWithValue("@tabla", (object) pTabla ?? string.Empty);
-            comm.Parameters.AddWithValue("@tipodoc", (object) pTipoDoc ?? string.Empty);
-            comm.Parameters.AddWithValue("@rutina", (object) pRutina ?? string.Empty);
+            comm.Parameters.AddWithValue("@tabla", pTabla ?? string.Empty);
+            comm.Parameters.AddWithValue("@tipodoc", pTipoDoc ?? string.Empty);
+            comm.Parameters.AddWithValue("@rutina", pRutina ?? string.Empty);
             var adapter = new OdbcDataAdapter(lQuery, pConnectionClass.OdbcConn);
             adapter.SelectCommand = comm;
             var dr = new DataSet();
@@ -614,15 +610,15 @@ namespace DALDataObjectEspecificos
         public string GetSerieFactura(ConnectionClass pConnectionClass, string pTipoDoc, string pNumero, string pFecha)
         {
             var result = "";
-            string lmdlin = "facserie";
-            string lQuery = "SELECT serie FROM " + lmdlin + " ";
+            string lTabla = "facserie";
+            string lQuery = "SELECT serie FROM " + lTabla + " ";
             DataSet dr = null;
             OdbcDataAdapter adapter = null;
             OdbcCommand comm = null;
             try
             {
                 comm = pConnectionClass.OdbcConn.CreateCommand();
-                lQuery += GetWhereCondition(lmdlin, pFecha, pTipoDoc, pNumero, null, false, false, comm,
+                lQuery += GetWhereCondition(lTabla, pFecha, pTipoDoc, pNumero, null, false, false, comm,
                                             pConnectionClass.TipoBaseDatos);
                 comm.CommandText = lQuery;
                 adapter = new OdbcDataAdapter(lQuery, pConnectionClass.OdbcConn);
