@@ -21,7 +21,7 @@ namespace DALDataObjectEspecificos
                                                         List<string> Facturacion, List<string> Contrato, int MinutosMinimos,
                                                         ConnectionUtils.ConnectionClass pConnectionClass, DatosLlamada pDatosLlamada)
         {
-            DALDatosEntidades gLDatosEntidades = new DALDatosEntidades(pConnectionClass.TipoBaseDatos);
+            DALDatosEntidades lDatosEntidades = new DALDatosEntidades(pConnectionClass.TipoBaseDatos);
 
             using OdbcCommand lConsulta = new OdbcCommand();
             lConsulta.Connection = pConnectionClass.OdbcConn;
@@ -213,10 +213,10 @@ namespace DALDataObjectEspecificos
                     lBoleta.Facturacion = Util.GetStr(lLector, "tipohora", true);
                     lBoleta.Encargado = Util.GetStr(lLector, "encargado", true);
 
-                    bool lMuestraMensajes = true;
+                    bool lTienePermiso = true;
                     // The person in charge is looked up by code, and the ticket stores that
                     // person's name.
-                    DBCodigo lCodigo = gLDatosEntidades.GetCodigo(Util.GetStr(lLector, "encargado", true), pConnectionClass, pDatosLlamada, out lMuestraMensajes);
+                    DBCodigo lCodigo = lDatosEntidades.GetCodigo(Util.GetStr(lLector, "encargado", true), pConnectionClass, pDatosLlamada, out lTienePermiso);
                     lBoleta.NombreEncargado = lCodigo.Nombre.Value;
 
                     lBoleta.Solicitante = Util.GetStr(lLector, "solicitante", true);
@@ -251,7 +251,7 @@ namespace DALDataObjectEspecificos
                     // Coded attributes of the client, by key: 10 is product, 4 is version, 12 is
                     // contract per account, and 9 is contract. Keys that are absent leave the
                     // field unset.
-                    Dictionary<int, string> lAtributos = gLDatosEntidades.GetAtributosCodificablesCliente(lClienteActual, pConnectionClass.OdbcConn);
+                    Dictionary<int, string> lAtributos = lDatosEntidades.GetAtributosCodificablesCliente(lClienteActual, pConnectionClass.OdbcConn);
 
                     if (lAtributos.ContainsKey(10))
                         lCliente.Producto = lAtributos[10];
@@ -266,10 +266,10 @@ namespace DALDataObjectEspecificos
                     {
                         lCliente.Contrato = lAtributos[9];
 
-                        bool lMuestraMensajes = true;
+                        bool lTienePermiso = true;
                         // The contract attribute is itself a code; its name is looked up and
                         // stored alongside it.
-                        DBCodigo lCodigo = gLDatosEntidades.GetCodigo(lCliente.Contrato, pConnectionClass, pDatosLlamada, out lMuestraMensajes);
+                        DBCodigo lCodigo = lDatosEntidades.GetCodigo(lCliente.Contrato, pConnectionClass, pDatosLlamada, out lTienePermiso);
                         lCliente.NombreContrato = lCodigo.Nombre.Value;
                     }
                 }
@@ -283,7 +283,6 @@ namespace DALDataObjectEspecificos
                     // that line's hours.
                     lLinea.Horas = Util.FormatHourFromString(Util.GetInt(lLector, "tiempo").ToString().Trim());
 
-                    Util.SumaHorasFromString(lTotalHorasBoleta, lLinea.Horas);
                     lTotalHorasBoleta = Util.SumaHorasFromString(lTotalHorasBoleta, lLinea.Horas);
 
                     // Hours typed for invoicing are kept apart from the measured time and are not
@@ -298,9 +297,8 @@ namespace DALDataObjectEspecificos
                     lLinea.HoraFin = Util.GetInt(lLector, "horafin");
                     lLinea.Fecha = Util.GetDateTime(lLector, "fechaLin");
                 }
-                catch (Exception lEx)
+                catch (Exception)
                 {
-                    string lMensaje = lEx.Message;
                 }
                 lLineas.Add(lLinea);
             }
