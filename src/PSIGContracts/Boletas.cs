@@ -51,7 +51,7 @@ namespace PSIGContracts
     public DateTime Fecha { get; set; }
   }
 
-  /// <summary>Range of strings; a blank or null bound is open.</summary>
+  /// <summary>Range of strings; a null or empty bound is open.</summary>
   public class RangoString
   {
     public string Desde { get; set; }

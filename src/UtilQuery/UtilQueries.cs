@@ -81,7 +81,7 @@ namespace UtilQuery
     }
 
     /// <summary>
-    /// "tabla.n >= desde AND tabla.n <= hasta"; a missing or blank bound is left out.
+    /// "tabla.n >= desde AND tabla.n <= hasta"; a missing bound, or one with a null or empty StrValue, is left out.
     /// </summary>
     public string ConcatDesdeHastaWithAnd(string pTabla, ParamValue pDesde, ParamValue pHasta)
     {
