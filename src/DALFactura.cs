@@ -333,9 +333,8 @@ namespace DALDataObjectEspecificos
                     } // fin del for
                     if (!string.IsNullOrEmpty(lOR))
                         lOR = lOR.Remove(lOR.Length - 4);
-                    // The OR chain is passed to ConcatStrWithAnd as is; whether it gets wrapped in
-                    // parentheses before being ANDed with the other filters depends on that
-                    // helper.
+                    // ConcatStrWithAnd wraps the OR chain in parentheses before ANDing it with the
+                    // other filters.
                     result = lq.ConcatStrWithAnd(result, lOR);
                 }
                 else // solo una fecha
@@ -343,8 +342,8 @@ namespace DALDataObjectEspecificos
                     ParamValue lValue1;
                     if (pTipoBaseDatos == TipoBD.MSAccess || pTipoBaseDatos == TipoBD.SQLITE)
                     {
-                        // No Operador is set for the single date, so the comparison used is
-                        // whatever default ParamValue and ConcatParameterWithAnd apply.
+                        // No Operador is set for the single date, so it is compared for equality,
+                        // the default.
                         lValue1 = new ParamValue
                                       {
                                           Name = pEnlace ? "fecha_enlace" : "fecha",
