@@ -858,15 +858,12 @@ namespace DALDataObjectEspecificos
             {
                 List<string> tupla = GetListObject_DbFieldFromDataReader(entidadPaginar, resultado, pProyeccion, listaBase, pConnectionClass, pDatosLlamada, pConnectionString);
                 //Si la tupla es vacía no lo agrego
-                if (i >= pagIni)
+                if (tupla.Count() > 0)
                 {
-                    if (tupla.Count() > 0)
+                    if (i >= pagIni)
                     {
                         listaArrayValores.Add(tupla.ToArray());
                     }
-                }
-                if (tupla.Count() > 0)
-                {
                     i++;
                 }
             }
